@@ -51,6 +51,7 @@ namespace RegComponents
 				// adding them.
 				bool a1 = Parameters["installtogac"]=="";
 				WriteToMachineConfig(a1);
+				InstallToVS(Parameters["installtovs"]=="");
 
 				WebExamplesInstall();
 				}
@@ -65,6 +66,7 @@ namespace RegComponents
 			try
 				{
 				WriteToMachineConfig(true);
+				InstallToVS(true);
 				WebExamplesInstall();
 				}
 			catch(Exception e)
@@ -218,6 +220,7 @@ namespace RegComponents
 		
 		private static void writeLog(Exception e, string message)
 			{
+			Console.Error.WriteLine(message+e);
 			}
 		}
 }

@@ -1,0 +1,7 @@
+namespace JalveVex.Framework.Connectivity
+{
+    public enum AccessRights
+    {
+        All
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace Examples
+{
+	/// <summary>
+	/// Starts the example of one library, chosen by the first argument.
+	/// </summary>
+	public class Program
+	{
+		[STAThread]
+		static void Main(string[] args)
+		{
+			switch (args.Length > 0 ? args[0] : "")
+			{
+				case "connectivity":
+					ConnectivityExample.Run();
+					break;
+				default:
+					Console.Error.WriteLine("usage: Examples.exe connectivity");
+					break;
+			}
+		}
+	}
+}

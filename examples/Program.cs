@@ -15,8 +15,11 @@ namespace Examples
 				case "connectivity":
 					ConnectivityExample.Run();
 					break;
+				case "export":
+					ExportExample.Run();
+					break;
 				default:
-					Console.Error.WriteLine("usage: Examples.exe connectivity");
+					Console.Error.WriteLine("usage: Examples.exe connectivity|export");
 					break;
 			}
 		}

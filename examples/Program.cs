@@ -18,8 +18,11 @@ namespace Examples
 				case "export":
 					ExportExample.Run();
 					break;
+				case "viewing":
+					ViewingExample.Run();
+					break;
 				default:
-					Console.Error.WriteLine("usage: Examples.exe connectivity|export");
+					Console.Error.WriteLine("usage: Examples.exe connectivity|export|viewing");
 					break;
 			}
 		}

@@ -344,7 +344,7 @@ namespace JalveVex.Framework.Export
 
 		public override void DrawText( string str, Font font, Fill fill, VectorRectangle layoutRect, ContentAlignment align )
 		{
-			int a = (int)Math.Log( (double)align, 2 );
+			int a = (int)Math.Round( Math.Log( (double)align, 2 ) );
 			// ContentAlignment has one bit a place: three a row, top row first.
 			string[] anchors = { "start", "middle", "end" };
 			string[] baselines = { "text-before-edge", "central", "text-after-edge" };

@@ -269,7 +269,7 @@ namespace JalveVex.Framework.Model.Viewing
 						VectorRectangle cbb = elem.GetBoundedBox();
 						Vector loc = ToView(elem, cbb.Location);
 						Vector end = ToView(elem, cbb.Location + cbb.Size);
-						Stroke s = new SimpleStroke(LineStyle.Dashed, Color.Red, 10);
+						Stroke s = new SimpleStroke(LineStyle.Dash, Color.Red, 10);
                         args.Stream.DrawRectangle(s, new VectorRectangle(loc, end - loc));
 						args.Stream.EndGroup();
 					}

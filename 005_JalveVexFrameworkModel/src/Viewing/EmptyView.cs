@@ -39,6 +39,11 @@ namespace JalveVex.Framework.Model.Viewing
 			return new Vector();
 		}
 
+		public override Vector ToElement(IElement element, Vector point)
+		{
+			return new Vector();
+		}
+
 		protected override Vector LocationToScreen
 		{
 			get

@@ -308,9 +308,8 @@ namespace JalveVex.Framework.Model.Viewing
 	{
 		int pageIndex = FirstVisiblePage;
 		double distance =  GetPageBounds(pageIndex).GetDistance(p);
-		// The loop covers the full group size. In a last group that is not full, GetPageBounds
-		// throws for the missing pages.
-		for(int i = FirstVisiblePage + 1; i < FirstVisiblePage + HorizontalPageCount * VerticalPageCount; i++)
+		// The loop covers the pages of the group; a last group that is not full has fewer.
+		for(int i = FirstVisiblePage + 1; i < FirstVisiblePage + HorizontalPageCount * VerticalPageCount && i < Document.Pages.Count; i++)
 		{
 			 double distance1 = GetPageBounds(i).GetDistance(p);
 			 if(distance1 < distance)

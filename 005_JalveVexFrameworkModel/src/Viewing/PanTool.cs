@@ -27,6 +27,25 @@ namespace JalveVex.Framework.Model.Viewing
         }
 
 
+        public override void MouseDown(MouseArguments args)
+        {
+            mousePressed = true;
+            oldPosition = new JalveVex.Framework.Drawing.Vector(args.X, args.Y);
+        }
+
+        /// <summary>
+        /// While the button is held the view follows the mouse.
+        /// </summary>
+        public override void MouseMove(MouseArguments args)
+        {
+            if (mousePressed)
+            {
+                JalveVex.Framework.Drawing.Vector position = new JalveVex.Framework.Drawing.Vector(args.X, args.Y);
+                Manager.View.PanView(position - oldPosition);
+                oldPosition = position;
+            }
+        }
+
         public override void MouseUp(MouseArguments args)
         {
             // Releasing the button ends the drag and refreshes the view once.

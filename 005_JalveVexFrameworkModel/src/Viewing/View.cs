@@ -22,6 +22,16 @@ namespace JalveVex.Framework.Model.Viewing
 
 		public double minMargin;
 
+		protected View(ViewManager manager)
+		{
+			this.manager = manager;
+			documentDPI = 300;
+			screenDPI = ViewManager.ScreenDPI;
+			zoom = new Zoom(1);
+			minZoom = 0.1;
+			maxZoom = 100;
+		}
+
 		public virtual string Title 
 		{
 			get
@@ -67,7 +77,7 @@ namespace JalveVex.Framework.Model.Viewing
 			{
 				// A new scale alone is ignored unless the current mode is Factor. A mode change is
 				// always applied.
-				if ((zoom.Scale != value.Scale && zoom.Mode==Zoom.ZoomMode.Factor) || zoom.Mode != value.Mode)
+				if ((zoom.Scale != value.Scale && zoom.Mode==ZoomMode.Factor) || zoom.Mode != value.Mode)
 				{
 					Zoom newZoom = ReCalculateZoom(value);
 					// Clamping may give back the current zoom, in which case there is no redraw

@@ -167,6 +167,19 @@ namespace JalveVex.Framework.Drawing
 			graphics.DrawImage(image, (RectangleF)destRect, (RectangleF)srcRect, srcUnit);
 		}
 
+		/// <summary>
+		/// Turns the page to pixels and scales the world to keep internal units, for text drawn
+		/// with GraphicsUtilites.GetInternalFont.
+		/// </summary>
+		private GraphicsState BeginText()
+		{
+			GraphicsState state = graphics.Save();
+			float k = graphics.DpiX / 300f;
+			graphics.PageUnit = GraphicsUnit.Pixel;
+			graphics.ScaleTransform(k, k, MatrixOrder.Append);
+			return state;
+		}
+
 		public override void DrawText(string str, Font font, Fill fill, Vector centerPoint, double angle)
 		{
 			Vector size = Utilities.GraphicsUtilites.MeasureText(str, font);
@@ -175,10 +188,10 @@ namespace JalveVex.Framework.Drawing
 			{
 				format.Alignment = StringAlignment.Center;
 				format.LineAlignment = StringAlignment.Center;
-				GraphicsState state = graphics.Save();
+				GraphicsState state = BeginText();
 				graphics.TranslateTransform((float)centerPoint.X, (float)centerPoint.Y);
 				graphics.RotateTransform((float)angle);
-				graphics.DrawString(str, font, brush, 0, 0, format);
+				graphics.DrawString(str, Utilities.GraphicsUtilites.GetInternalFont(font), brush, 0, 0, format);
 				graphics.Restore(state);
 			}
 		}
@@ -188,12 +201,14 @@ namespace JalveVex.Framework.Drawing
 			using (Brush brush = fill.CreateBrush(layoutRect))
 			using (StringFormat format = new StringFormat())
 			{
-				int a = (int)Math.Log((double)align, 2);
+				int a = (int)Math.Round(Math.Log((double)align, 2));
 				StringAlignment[] alignments = { StringAlignment.Near, StringAlignment.Center, StringAlignment.Far };
 				// ContentAlignment has one bit a place: three a row, top row first.
 				format.Alignment = alignments[a % 4];
 				format.LineAlignment = alignments[a / 4];
-				graphics.DrawString(str, font, brush, (RectangleF)layoutRect, format);
+				GraphicsState state = BeginText();
+				graphics.DrawString(str, Utilities.GraphicsUtilites.GetInternalFont(font), brush, (RectangleF)layoutRect, format);
+				graphics.Restore(state);
 			}
 		}
 

@@ -24,6 +24,15 @@ namespace JalveVex.Framework.Utilities
 		}
 
 		/// <summary>
+		/// The font sized in internal units (as pixels), for a page in pixels whose world is in
+		/// internal units: GDI+ under Mono draws and measures text in pixels whatever the page unit.
+		/// </summary>
+		public static Font GetInternalFont(Font font)
+		{
+			return new Font(font.FontFamily, font.SizeInPoints * 300 / 72, font.Style, GraphicsUnit.Pixel);
+		}
+
+		/// <summary>
 		/// The size of the text in internal units.
 		/// </summary>
 		public static Vector MeasureText(string text, Font font)
@@ -33,9 +42,8 @@ namespace JalveVex.Framework.Utilities
 				if (measureGraphics == null)
 				{
 					measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
-					measureGraphics.PageUnit = GraphicsUnit.Document;
 				}
-				SizeF size = measureGraphics.MeasureString(text, font);
+				SizeF size = measureGraphics.MeasureString(text, GetInternalFont(font));
 				return new Vector(size.Width, size.Height);
 			}
 		}

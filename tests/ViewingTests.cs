@@ -1,0 +1,162 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.Reflection;
+using System.Windows.Forms;
+using Examples;
+using JalveVex.Framework.Drawing;
+using JalveVex.Framework.Model;
+using JalveVex.Framework.Model.ToolAreas;
+using JalveVex.Framework.Model.Viewing;
+using JalveVex.Framework.Model.Windows.Forms;
+using Xunit;
+using Document = Examples.ViewingExample.Document;
+using Page = Examples.ViewingExample.Page;
+
+namespace JalveVex.Tests
+{
+	public class ViewingTests
+	{
+		Document document = ViewingExample.CreateDocument();
+		ViewFrame frame = new ViewFrame();
+
+		public ViewingTests()
+		{
+			frame.Size = new Size(640, 480);
+		}
+
+		Vector PageSize
+		{
+			get { return ((Page)document.Pages[0]).PageSize; }
+		}
+
+		IDocumentElement Element(int page, int index)
+		{
+			return (IDocumentElement)((Page)document.Pages[page]).Elements[index];
+		}
+
+		[Fact]
+		public void OnePageViewKeepsPageNumberInRangeAndClampsOrigin()
+		{
+			OnePageView view = new OnePageView(document, frame.Manager);
+			frame.View = view;
+			Assert.Equal(0, view.PageNumber);
+			view.PageNumber = 2;
+			Assert.Equal(2, view.PageNumber);
+			Assert.Throws<IndexOutOfRangeException>(() => view.PageNumber = 3);
+			Assert.Equal(2, view.PageNumber);
+
+			Vector client = frame.Manager.ClientSize;
+			view.Origin = new Vector(5000, 5000);
+			Assert.Equal(view.minMargin, view.Origin.Y);
+			view.Origin = new Vector(-50000, -50000);
+			Assert.Equal(client.Height - PageSize.Height - view.minMargin, view.Origin.Y, 6);
+
+			view.Zoom = new Zoom(0.1);
+			Assert.Equal((client.Width - PageSize.Width * 0.1) / 2, view.Origin.X, 6);
+			Assert.Equal((client.Height - PageSize.Height * 0.1) / 2, view.Origin.Y, 6);
+		}
+
+		[Fact]
+		public void PageWidthAndWholePageZoomFitThePage()
+		{
+			OnePageView view = new OnePageView(document, frame.Manager);
+			frame.View = view;
+			Vector client = frame.Manager.ClientSize;
+			view.Zoom = new Zoom(ZoomMode.PageWidth, 1);
+			Assert.Equal((client.Width - 2 * view.minMargin) / PageSize.Width, view.Zoom.Scale, 9);
+			view.Zoom = new Zoom(ZoomMode.WholePage, 1);
+			Assert.Equal((client.Height - 2 * view.minMargin) / PageSize.Height, view.Zoom.Scale, 9);
+		}
+
+		[Fact]
+		public void FindFirstAndNextWalkThePages()
+		{
+			OnePageView view = new OnePageView(document, frame.Manager);
+			frame.View = view;
+			FindTextArgument args = new FindTextArgument("PAGE", CompareOptions.IgnoreCase, FindDirection.Down);
+			Assert.Same(Element(0, 0), view.FindFirst(args));
+			Assert.Same(Element(1, 0), view.FindNext(args));
+			Assert.Equal(1, view.PageNumber);
+			Assert.Same(Element(2, 0), view.FindNext(args));
+			Assert.Null(view.FindNext(args));
+			FindTextArgument up = new FindTextArgument("page", CompareOptions.IgnoreCase, FindDirection.Up);
+			Assert.Same(Element(2, 0), view.FindFirst(up));
+			Assert.Null(view.FindFirst(new FindTextArgument("absent", CompareOptions.None, FindDirection.Down)));
+		}
+
+		[Fact]
+		public void HyperlinkFollowsBookmarkAndContentsListIt()
+		{
+			OnePageView view = new OnePageView(document, frame.Manager);
+			frame.View = view;
+			Assert.Equal(new object[] { Element(0, 1) }, view.GetContents().ToArray());
+			Assert.Same(Element(0, 1), view.FindBookmark("#Introduction"));
+
+			view.PageNumber = 1;
+			frame.Tool = new DocumentViewerTool(frame.Manager, new PanTool(frame.Manager));
+			Vector link = view.ToView(Element(1, 1), Element(1, 1).GetBoundedBox().Center);
+			frame.Tool.MouseMove(new MouseArguments(link.X, link.Y, MouseButtons.None, 0));
+			Assert.Equal(Cursors.Hand, frame.Tool.GetCursor());
+			frame.Tool.MouseDown(new MouseArguments(link.X, link.Y, MouseButtons.Left, 0));
+			frame.Tool.MouseUp(new MouseArguments(link.X, link.Y, MouseButtons.Left, 0));
+			Assert.Equal(0, view.PageNumber);
+		}
+
+		[Fact]
+		public void MultiPageViewLaysOutGridAndHitsPages()
+		{
+			MultiPageView view = new MultiPageView(document, frame.Manager, 2, 2);
+			frame.View = view;
+			view.Zoom = new Zoom(0.1);
+			Assert.Equal(0, view.PageNumber);
+			Vector first = view.ToView(Element(0, 0), Vector.Empty);
+			Vector second = view.ToView(Element(1, 0), Vector.Empty);
+			Vector third = view.ToView(Element(2, 0), Vector.Empty);
+			Assert.Equal(PageSize.Width * 0.1 + view.minMargin, second.X - first.X, 6);
+			Assert.Equal(PageSize.Height * 0.1 + view.minMargin, third.Y - first.Y, 6);
+			Vector inThird = view.ToView(Element(2, 0), Element(2, 0).GetBoundedBox().Center);
+			Assert.Same(Element(2, 0), view.GetElementAt(inThird));
+			view.PageNumber = 2;
+			Assert.Equal(2, view.PageNumber);
+		}
+
+		[Fact]
+		public void ContinuedViewStacksPagesWithGap()
+		{
+			ContinuedPageView view = new ContinuedPageView(document, frame.Manager);
+			frame.View = view;
+			Vector first = view.ToView(Element(0, 0), Vector.Empty);
+			Vector second = view.ToView(Element(1, 0), Vector.Empty);
+			Assert.Equal(first.X, second.X, 6);
+			Assert.True(second.Y - first.Y > PageSize.Height);
+			view.PageNumber = 1;
+			Assert.Equal(1, view.PageNumber);
+			Assert.Same(Element(1, 0), view.GetElementAt(view.ToView(Element(1, 0), Element(1, 0).GetBoundedBox().Center)));
+		}
+
+		[Fact]
+		public void PanAndDynamicZoomDragsAndScrollBarsFollow()
+		{
+			OnePageView view = new OnePageView(document, frame.Manager);
+			frame.View = view;
+			frame.Tool = new PanTool(frame.Manager);
+			Vector origin = view.Origin;
+			frame.Tool.MouseDown(new MouseArguments(300, 800, MouseButtons.Left, 0));
+			frame.Tool.MouseMove(new MouseArguments(300, 600, MouseButtons.Left, 0));
+			frame.Tool.MouseUp(new MouseArguments(300, 600, MouseButtons.Left, 0));
+			Assert.Equal(origin.Y - 200, view.Origin.Y, 6);
+
+			VScrollBar bar = (VScrollBar)typeof(ViewFrame).GetField("vScrollBar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frame);
+			Assert.Equal((int)Math.Round(view.VScrollBarPosition), bar.Value);
+			Assert.True(bar.Value > 0);
+			view.PageDown();
+			Assert.Equal((int)Math.Round(view.VScrollBarPosition), bar.Value);
+
+			frame.Tool = new DynamicZoomTool(frame.Manager);
+			frame.Tool.MouseDown(new MouseArguments(300, 500, MouseButtons.Left, 0));
+			frame.Tool.MouseMove(new MouseArguments(300, 400, MouseButtons.Left, 0));
+			Assert.Equal(2, view.Zoom.Scale, 9);
+		}
+	}
+}

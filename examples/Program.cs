@@ -21,8 +21,11 @@ namespace Examples
 				case "viewing":
 					ViewingExample.Run();
 					break;
+				case "instrument":
+					InstrumentExample.Run(args[1]);
+					break;
 				default:
-					Console.Error.WriteLine("usage: Examples.exe connectivity|export|viewing");
+					Console.Error.WriteLine("usage: Examples.exe connectivity|export|viewing|instrument <file.imk>");
 					break;
 			}
 		}

@@ -1,12 +1,14 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using IMKManager;
 using System.Xml;
 using JalveVex.Framework.Drawing;
 using JalveVex.Framework.Serialization;
 using JalveVex.Instrumentation.Model;
 using Xunit;
-using Style = JalveVex.Instrumentation.Styles.Style;
+using JalveVex.Instrumentation.Windows.Forms;
 
 namespace JalveVex.Tests
 {
@@ -17,88 +19,13 @@ namespace JalveVex.Tests
 			return value * 300 / 96;
 		}
 
-		static Style GetStyle(string name, Fill fill, Stroke stroke)
-		{
-			Style result = new Style();
-			result.Name = name;
-			result.Fill = fill;
-			result.Stroke = stroke;
-			return result;
-		}
-
-		// The tree that MainForm.CreateIndicatorWidget builds: a 256 x 64 px slider control.
+		// The instrument that MainForm.CreateIndicatorWidget builds: a 256 x 64 px slider control.
 		public static Instrument SliderInstrument()
 		{
-			Instrument instrument = new Instrument();
-			Frame frame = new Frame();
-			Guide guide = new Guide();
-			JalveVex.Instrumentation.Model.Scale scale = new JalveVex.Instrumentation.Model.Scale();
-			NumericLabels labels = new NumericLabels();
-			Ticks ticks = new Ticks();
-			Slider slider = new Slider();
-			Needle inactiveZone = new Needle(), activeZone = new Needle(), externalPointer = new Needle(), internalPointer = new Needle();
-			JalveVex.Instrumentation.Model.Label label = new JalveVex.Instrumentation.Model.Label();
-			slider.Elements.AddRange(new Element[] { inactiveZone, activeZone, externalPointer, internalPointer });
-			scale.Elements.AddRange(new Element[] { labels, ticks, slider });
-			guide.Elements.Add(scale);
-			instrument.Elements.AddRange(new Element[] { frame, guide, label });
-			instrument.Name = "Instrument";
-			instrument.Styles.Add(GetStyle("Default", new SolidFill(Color.White), new SimpleStroke(LineStyle.Solid, Color.Black, 1)));
-			instrument.Styles.Add(GetStyle("LabelsStyle", null, null));
-			instrument.Styles.Add(GetStyle("ActiveStyle", new LinearGradientFill(Color.Red, Color.Maroon, 90), null));
-			instrument.Styles.Add(GetStyle("InactiveStyle", new LinearGradientFill(Color.Gainsboro, Color.DarkGray, 270), null));
-			instrument.Styles.Add(GetStyle("SliderStyle1", new LinearGradientFill(Color.DarkGray, Color.Gainsboro, 210), null));
-			instrument.Styles.Add(GetStyle("SliderStyle1Hot", new LinearGradientFill(Color.DarkGray, Color.Gainsboro, 210), new SimpleStroke(LineStyle.Solid, Color.CornflowerBlue, 1)));
-			instrument.Styles.Add(GetStyle("Led", new SolidFill(Color.DarkGreen), null));
-			instrument.Styles.Add(GetStyle("LedPressed", new SolidFill(Color.Lime), null));
-			frame.Name = "Frame";
-			frame.BevelStyle = BevelStyle.Dent;
-			frame.Expressions.Add(new ExpressionBinding("Center", "Instrument.Size / 2"));
-			frame.Expressions.Add(new ExpressionBinding("Size", "Instrument.Size"));
-			guide.Name = "Guide";
-			guide.StartPoint = new Vector(16, 32).ConvertUnits(Unit.Pixel, Unit.InternalUnit);
-			guide.EndPoint = new Vector(240, 32).ConvertUnits(Unit.Pixel, Unit.InternalUnit);
-			guide.Style = "Default";
-			slider.Name = "Slider";
-			scale.Name = "Scale";
-			labels.Name = "NumericLabels";
-			labels.Distance = Px(-24);
-			labels.Font = new FontDescriptor("Microsoft Sans Serif", 7f);
-			labels.Style = "LabelsStyle";
-			labels.TextRotationMode = TextRotationMode.Align;
-			ticks.Name = "Ticks";
-			ticks.Distance = Px(-19);
-			ticks.Length = Px(5);
-			ticks.SubLength = Px(3);
-			ticks.SubTicksPosition = SubTicksPosition.Internal;
-			inactiveZone.Name = "InactiveZone";
-			inactiveZone.StartWidth = inactiveZone.EndWidth = Px(4);
-			inactiveZone.Style = "InactiveStyle";
-			inactiveZone.Active = false;
-			inactiveZone.Expressions.Add(new ExpressionBinding("EndPoint", "r(Maximum, 0)"));
-			inactiveZone.Expressions.Add(new ExpressionBinding("StartPoint", "Center"));
-			activeZone.Name = "ActiveZone";
-			activeZone.StartWidth = activeZone.EndWidth = Px(4);
-			activeZone.Style = "ActiveStyle";
-			activeZone.Active = false;
-			activeZone.Expressions.Add(new ExpressionBinding("EndPoint", "r(0)"));
-			activeZone.Expressions.Add(new ExpressionBinding("StartPoint", "r(Minimum, 0)"));
-			externalPointer.Name = "ExternalPointer";
-			externalPointer.EndWidth = 0;
-			externalPointer.NeedlePoints.Add(new NeedlePoint(0.8, Px(16)));
-			externalPointer.Expressions.Add(new ExpressionBinding("StartPoint", "r(7.08px)"));
-			externalPointer.Expressions.Add(new ExpressionBinding("EndPoint", "r(-16px)"));
-			externalPointer.Expressions.Add(new ExpressionBinding("Style", "if(Hot, \"SliderStyle1Hot\", \"SliderStyle1\")"));
-			internalPointer.Name = "InternalPointer";
-			internalPointer.EndWidth = internalPointer.StartWidth = Px(8);
-			internalPointer.Expressions.Add(new ExpressionBinding("StartPoint", "r(2.67px)"));
-			internalPointer.Expressions.Add(new ExpressionBinding("EndPoint", "r(-7.21px)"));
-			internalPointer.Expressions.Add(new ExpressionBinding("Style", "if (Pressed, \"LedPressed\", \"Led\")"));
-			label.Name = "Label";
-			label.Size = new Vector(256, 22).ConvertUnits(Unit.Pixel, Unit.InternalUnit);
-			label.Center = new Vector(128, 52).ConvertUnits(Unit.Pixel, Unit.InternalUnit);
-			label.Text = "Level";
-			label.Fill = new SolidFill(Color.Black);
+			MethodInfo create = typeof(MainForm).GetMethod("CreateIndicatorWidget", BindingFlags.NonPublic | BindingFlags.Instance);
+			Instrument instrument = ((IndicatorWidget)create.Invoke(new MainForm(), null)).Instrument;
+			instrument.Size = new Vector(256, 64).ConvertUnits(Unit.Pixel, Unit.InternalUnit);
+			((JalveVex.Instrumentation.Model.Label)instrument.GetByName("Label")).Text = "Level";
 			return instrument;
 		}
 
@@ -206,7 +133,7 @@ namespace JalveVex.Tests
 			Assert.Equal(70, ((Slider)read.GetByName("Slider")).Value);
 			Assert.Equal(instrument.Styles.Count, read.Styles.Count);
 			Assert.Equal("if(Hot, \"SliderStyle1Hot\", \"SliderStyle1\")", read.GetByName("ExternalPointer").Expressions[2].Expression);
-			Assert.Null(read.Styles[1].Fill);
+			Assert.Null(read.GetStyle("LabelsStyle").Fill);
 			Bitmap a = instrument.CreateImage(96), b = read.CreateImage(96);
 			for (int x = 0; x < a.Width; x++)
 				for (int y = 0; y < a.Height; y++)

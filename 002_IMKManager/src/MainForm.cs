@@ -817,7 +817,11 @@ namespace IMKManager
 				// instrument is shown afterwards.
 				designer.Instrument = (JalveVex.Instrumentation.Model.Instrument)XSerializationManager.Clone(instument);
 				if (designer.ShowDialog()==DialogResult.OK)
+				{
 					widget1.Instrument = designer.Instrument;
+					if (currFilePath!=string.Empty)
+						XSerializationManager.Write(widget1.Instrument, currFilePath);
+				}
 		   }
            if (widget1.Instrument!=null) 
 				AttachSliders();

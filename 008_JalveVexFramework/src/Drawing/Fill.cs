@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 
 namespace JalveVex.Framework.Drawing
@@ -5,6 +6,7 @@ namespace JalveVex.Framework.Drawing
 	/// <summary>
 	/// How a figure is filled.
 	/// </summary>
+	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public abstract class Fill
 	{
 		/// <summary>

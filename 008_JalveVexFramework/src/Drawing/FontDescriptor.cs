@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 
 namespace JalveVex.Framework.Drawing
@@ -5,6 +6,7 @@ namespace JalveVex.Framework.Drawing
 	/// <summary>
 	/// A font by its family name and size in points.
 	/// </summary>
+	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class FontDescriptor
 	{
 		private string family = "Arial";

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
@@ -12,6 +13,7 @@ namespace JalveVex.Framework.Drawing
 	/// <summary>
 	/// How a line is drawn.
 	/// </summary>
+	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public abstract class Stroke
 	{
 		/// <summary>

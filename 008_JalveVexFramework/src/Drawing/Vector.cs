@@ -9,7 +9,7 @@ namespace JalveVex.Framework.Drawing
 	/// A point or a size in internal units; X and Y are read as Width and Height too.
 	/// </summary>
 	[Serializable]
-	[TypeConverter(typeof(ExpandableObjectConverter))]
+	[TypeConverter(typeof(VectorConverter))]
 	public struct Vector
 	{
 		public static readonly Vector Empty = new Vector(0, 0);
@@ -136,6 +136,43 @@ namespace JalveVex.Framework.Drawing
 		public override string ToString()
 		{
 			return string.Format(CultureInfo.InvariantCulture, "{0}; {1}", x, y);
+		}
+	}
+
+	/// <summary>
+	/// Shows a vector as "X; Y" and makes one from that text or from its X and Y.
+	/// </summary>
+	public class VectorConverter : ExpandableObjectConverter
+	{
+		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+		{
+			return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+		}
+
+		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+		{
+			string s = value as string;
+			if (s == null)
+				return base.ConvertFrom(context, culture, value);
+			string[] parts = s.Split(';');
+			return new Vector(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
+		}
+
+		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+		{
+			if (destinationType == typeof(string) && value is Vector)
+				return value.ToString();
+			return base.ConvertTo(context, culture, value, destinationType);
+		}
+
+		public override bool GetCreateInstanceSupported(ITypeDescriptorContext context)
+		{
+			return true;
+		}
+
+		public override object CreateInstance(ITypeDescriptorContext context, System.Collections.IDictionary propertyValues)
+		{
+			return new Vector((double)propertyValues["X"], (double)propertyValues["Y"]);
 		}
 	}
 }

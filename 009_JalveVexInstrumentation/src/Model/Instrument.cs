@@ -88,6 +88,16 @@ namespace JalveVex.Instrumentation.Model
 			return null;
 		}
 
+		/// <summary>
+		/// Every slider of the instrument.
+		/// </summary>
+		public List<SliderBase> GetSliders()
+		{
+			List<SliderBase> sliders = new List<SliderBase>();
+			FindSliders(this, sliders);
+			return sliders;
+		}
+
 		private static void FindSliders(Element element, List<SliderBase> sliders)
 		{
 			if (element is SliderBase)
@@ -139,9 +149,7 @@ namespace JalveVex.Instrumentation.Model
 		public void MouseDown(Vector point)
 		{
 			UpdateExpressions();
-			List<SliderBase> sliders = new List<SliderBase>();
-			FindSliders(this, sliders);
-			captured = sliders.FindLast(s => s.HitTest(point));
+			captured = GetSliders().FindLast(s => s.HitTest(point));
 			if (captured != null)
 				captured.SetState(true, true);
 		}
@@ -157,9 +165,7 @@ namespace JalveVex.Instrumentation.Model
 				captured.Value = captured.GetValueAt(point);
 				UpdateExpressions();
 			}
-			List<SliderBase> sliders = new List<SliderBase>();
-			FindSliders(this, sliders);
-			foreach (SliderBase s in sliders)
+			foreach (SliderBase s in GetSliders())
 				s.SetState(s.HitTest(point), s == captured);
 		}
 

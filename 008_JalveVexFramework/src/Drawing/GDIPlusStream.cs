@@ -21,14 +21,6 @@ namespace JalveVex.Framework.Drawing
 			graphics.PageScale = 1;
 		}
 
-		public Graphics Graphics
-		{
-			get
-			{
-				return graphics;
-			}
-		}
-
 		public override void Flush()
 		{
 			graphics.Flush();

@@ -122,7 +122,7 @@ namespace JalveVex.Instrumentation.Windows.Forms
 		/// <summary>
 		/// Repaints now, or when InvalidateInterval has passed since the last paint.
 		/// </summary>
-		public void RequestRepaint()
+		private void RequestRepaint()
 		{
 			double wait = invalidateInterval - (DateTime.Now - lastPaint).TotalMilliseconds;
 			if (wait <= 0)

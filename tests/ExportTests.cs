@@ -24,7 +24,7 @@ namespace JalveVex.Tests
 			public long[] Rect() { int n = (int)U(5); return new[] { S(n), S(n), S(n), S(n) }; }
 		}
 
-		static List<KeyValuePair<int, byte[]>> Tags(byte[] swf, out long[] frame)
+		internal static List<KeyValuePair<int, byte[]>> Tags(byte[] swf, out long[] frame)
 		{
 			Assert.Equal("FWS", System.Text.Encoding.ASCII.GetString(swf, 0, 3));
 			Assert.Equal(swf.Length, BitConverter.ToInt32(swf, 4));

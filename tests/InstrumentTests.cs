@@ -34,7 +34,7 @@ namespace JalveVex.Tests
 			return new Vector(Px(x), Px(y));
 		}
 
-		static bool IsWhite(Color c)
+		internal static bool IsWhite(Color c)
 		{
 			return c.R > 240 && c.G > 240 && c.B > 240;
 		}
@@ -154,9 +154,10 @@ namespace JalveVex.Tests
 
 			MemoryStream swf = new MemoryStream();
 			instrument.SaveAsImage(swf, PictureFormat.Swf);
-			byte[] bytes = swf.ToArray();
-			Assert.Equal("FWS", System.Text.Encoding.ASCII.GetString(bytes, 0, 3));
-			Assert.Equal(bytes.Length, BitConverter.ToInt32(bytes, 4));
+			long[] frame;
+			var tags = ExportTests.Tags(swf.ToArray(), out frame);
+			Assert.Equal(new long[] { 0, 256 * 20, 0, 64 * 20 }, frame);
+			Assert.Equal(0, tags[tags.Count - 1].Key);
 		}
 	}
 }

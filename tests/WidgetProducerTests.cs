@@ -80,18 +80,13 @@ namespace JalveVex.Tests
 			return new Bitmap(new MemoryStream(body));
 		}
 
-		static bool IsWhite(Color c)
-		{
-			return c.R > 240 && c.G > 240 && c.B > 240;
-		}
-
 		[Fact]
 		public void PngShowsTheValueAndTheTrialMark()
 		{
 			Bitmap image = Png("Slider.Value=40");
 			Assert.Equal(new Size(256, 64), image.Size);
 			Assert.True(image.GetPixel(60, 32).R > 150 && image.GetPixel(60, 32).G < 50);
-			Assert.True(IsWhite(image.GetPixel(195, 22)));
+			Assert.True(InstrumentTests.IsWhite(image.GetPixel(195, 22)));
 			int magenta = 0;
 			for (int x = 80; x < 176; x++)
 				for (int y = 16; y < 48; y++)
@@ -107,7 +102,7 @@ namespace JalveVex.Tests
 		public void UnknownElementsPropertiesAndValuesAreIgnored()
 		{
 			Bitmap image = Png("Nobody.Value=3&Slider.Nothing=1&Slider.Value=abc");
-			Assert.False(IsWhite(image.GetPixel(16, 22)));
+			Assert.False(InstrumentTests.IsWhite(image.GetPixel(16, 22)));
 			Assert.False(image.GetPixel(60, 32).R > 150 && image.GetPixel(60, 32).G < 50);
 		}
 

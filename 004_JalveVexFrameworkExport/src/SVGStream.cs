@@ -99,6 +99,7 @@ namespace JalveVex.Framework.Export
 			string id = "clip" + nextId++;
 			writer.WriteStartElement( "clipPath" );
 			writer.WriteAttributeString( "id", id );
+			writer.WriteStartElement( "rect" );
 			Rect( rectangle.GetPositiveRectangle() );
 			writer.WriteEndElement();
 			writer.WriteEndElement();
@@ -154,9 +155,9 @@ namespace JalveVex.Framework.Export
 			writer.WriteEndElement();
 		}
 
+		//the place and size of a rect element
 		private void Rect( VectorRectangle r )
 		{
-			writer.WriteStartElement( "rect" );
 			writer.WriteAttributeString( "x", N( r.X ) );
 			writer.WriteAttributeString( "y", N( r.Y ) );
 			writer.WriteAttributeString( "width", N( r.Width ) );
@@ -199,8 +200,9 @@ namespace JalveVex.Framework.Export
 
 		private void FillRectangle( Stroke stroke, Fill fill, VectorRectangle rect )
 		{
-			VectorRectangle r = rect.GetPositiveRectangle();
-			Shape( "rect", stroke, fill, "x", N( r.X ), "y", N( r.Y ), "width", N( r.Width ), "height", N( r.Height ) );
+			Start( "rect", stroke, fill );
+			Rect( rect.GetPositiveRectangle() );
+			writer.WriteEndElement();
 		}
 
 		private void Ellipse( Stroke stroke, Fill fill, VectorRectangle rect )

@@ -177,13 +177,14 @@ namespace JalveVex.Framework.Drawing
 			Vector size = Utilities.GraphicsUtilites.MeasureText(str, font);
 			using (Brush brush = fill.CreateBrush(new VectorRectangle(centerPoint - size / 2, size)))
 			using (StringFormat format = new StringFormat())
+			using (Font internalFont = Utilities.GraphicsUtilites.GetInternalFont(font))
 			{
 				format.Alignment = StringAlignment.Center;
 				format.LineAlignment = StringAlignment.Center;
 				GraphicsState state = BeginText();
 				graphics.TranslateTransform((float)centerPoint.X, (float)centerPoint.Y);
 				graphics.RotateTransform((float)angle);
-				graphics.DrawString(str, Utilities.GraphicsUtilites.GetInternalFont(font), brush, 0, 0, format);
+				graphics.DrawString(str, internalFont, brush, 0, 0, format);
 				graphics.Restore(state);
 			}
 		}
@@ -192,6 +193,7 @@ namespace JalveVex.Framework.Drawing
 		{
 			using (Brush brush = fill.CreateBrush(layoutRect))
 			using (StringFormat format = new StringFormat())
+			using (Font internalFont = Utilities.GraphicsUtilites.GetInternalFont(font))
 			{
 				int a = (int)Math.Round(Math.Log((double)align, 2));
 				StringAlignment[] alignments = { StringAlignment.Near, StringAlignment.Center, StringAlignment.Far };
@@ -199,7 +201,7 @@ namespace JalveVex.Framework.Drawing
 				format.Alignment = alignments[a % 4];
 				format.LineAlignment = alignments[a / 4];
 				GraphicsState state = BeginText();
-				graphics.DrawString(str, Utilities.GraphicsUtilites.GetInternalFont(font), brush, (RectangleF)layoutRect, format);
+				graphics.DrawString(str, internalFont, brush, (RectangleF)layoutRect, format);
 				graphics.Restore(state);
 			}
 		}

@@ -43,8 +43,11 @@ namespace JalveVex.Framework.Utilities
 				{
 					measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
 				}
-				SizeF size = measureGraphics.MeasureString(text, GetInternalFont(font));
-				return new Vector(size.Width, size.Height);
+				using (Font internalFont = GetInternalFont(font))
+				{
+					SizeF size = measureGraphics.MeasureString(text, internalFont);
+					return new Vector(size.Width, size.Height);
+				}
 			}
 		}
 	}

@@ -150,10 +150,14 @@ namespace Examples
 		/// </summary>
 		public class TextEditor : InplaceEditor
 		{
+			private ViewFrame frame;
+
 			public override Control CreateControl(JalveVex.Framework.IElement element, ViewFrame frame)
 			{
+				this.frame = frame;
 				VectorRectangle bounds = frame.View.GetElementBounds(element) * (ViewManager.ScreenDPI / 300);
 				TextBox box = new TextBox();
+				box.Multiline = true;
 				box.Text = ((TextElement)element).Text;
 				box.Location = new Point((int)bounds.X, (int)bounds.Y);
 				box.Size = new Size((int)bounds.Width, (int)bounds.Height);
@@ -164,6 +168,7 @@ namespace Examples
 			public override void EndEdit(JalveVex.Framework.IElement element, Control control)
 			{
 				((TextElement)element).Text = control.Text;
+				frame.Manager.Invalidate();
 			}
 		}
 
@@ -235,8 +240,15 @@ namespace Examples
 			go.MenuItems.Add(new MenuItem("Edit \"Edit me\"", (s, e) =>
 			{
 				JalveVex.Framework.IElement editable = (JalveVex.Framework.IElement)((Page)document.Pages[2]).Elements[1];
-				frame.View.EnsureVisible(editable);
-				frame.Edit(editable);
+				try
+				{
+					frame.View.EnsureVisible(editable);
+					frame.Edit(editable);
+				}
+				catch (ArgumentException ex)
+				{
+					form.Text = "Viewing: " + ex.Message;
+				}
 			}, Shortcut.CtrlE));
 			MenuItem contents = go.MenuItems.Add("Contents");
 			contents.MenuItems.Add("");
@@ -267,8 +279,15 @@ namespace Examples
 			if (view == null)
 				return;
 			FindTextArgument args = new FindTextArgument("page", CompareOptions.IgnoreCase, FindDirection.Down);
-			IDocumentElement found = first ? view.FindFirst(args) : view.FindNext(args);
-			frame.FindForm().Text = "Viewing: " + (found == null ? "not found" : ((TextElement)found).Text);
+			try
+			{
+				IDocumentElement found = first ? view.FindFirst(args) : view.FindNext(args);
+				frame.FindForm().Text = "Viewing: " + (found == null ? "not found" : ((TextElement)found).Text);
+			}
+			catch (ApplicationException e)
+			{
+				frame.FindForm().Text = "Viewing: " + e.Message;
+			}
 		}
 	}
 }

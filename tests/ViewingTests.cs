@@ -158,5 +158,90 @@ namespace JalveVex.Tests
 			frame.Tool.MouseMove(new MouseArguments(300, 400, MouseButtons.Left, 0));
 			Assert.Equal(2, view.Zoom.Scale, 9);
 		}
+
+		[Fact]
+		public void WithRulersShownEveryZoomPaintsTheBoxesAndTheirText()
+		{
+			OnePageView view = new OnePageView(document, frame.Manager);
+			frame.View = view;
+			Rectangle viewRectangle = new Rectangle(24, 24, 600, 440);
+			foreach (double scale in new double[] { 0.25, 1, 2 })
+			{
+				view.Zoom = new Zoom(scale);
+				view.Origin = new Vector(view.Origin.X, 20 - Element(0, 0).GetBoundedBox().Y * scale);
+				RectangleF box = (RectangleF)(view.GetElementBounds(Element(0, 0)) * (ViewManager.ScreenDPI / 300));
+				box.Offset(viewRectangle.Location);
+				box.Intersect(viewRectangle);
+				using (Bitmap image = new Bitmap(frame.Width, frame.Height))
+				{
+					frame.DrawToBitmap(image, new Rectangle(Point.Empty, frame.Size));
+					Assert.Equal(Color.Beige.ToArgb(), image.GetPixel((int)box.Left + 2, (int)box.Top + 2).ToArgb());
+					Assert.Equal(Color.Beige.ToArgb(), image.GetPixel((int)box.Right - 3, (int)box.Bottom - 3).ToArgb());
+					int text = 0;
+					for (int x = (int)box.Left + 2; x < (int)box.Right - 2; x++)
+						for (int y = (int)box.Top + 2; y < (int)box.Bottom - 2; y++)
+							if (image.GetPixel(x, y).ToArgb() != Color.Beige.ToArgb())
+								text++;
+					Assert.True(text > 20, "no text at zoom " + scale);
+				}
+			}
+		}
+
+		[Fact]
+		public void HorizontalRulerNumbersThePartInViewPastTheOrigin()
+		{
+			HRuler ruler = new HRuler();
+			ruler.Size = new Size(400, 24);
+			ruler.Indent = 24;
+			ruler.ViewLocation = -3000;
+			ruler.ViewSize = 10000;
+			using (Bitmap image = new Bitmap(400, 24))
+			{
+				ruler.DrawToBitmap(image, new Rectangle(0, 0, 400, 24));
+				int ticks = 0;
+				for (int x = 24; x < 400; x++)
+					if (image.GetPixel(x, 16).GetBrightness() < 0.3)
+						ticks++;
+				Assert.True(ticks >= 4);
+				Assert.Equal(SystemColors.Control.ToArgb(), image.GetPixel(10, 16).ToArgb());
+			}
+		}
+
+		[Fact]
+		public void ExampleReportsFindNextBeforeFindFirst()
+		{
+			using (Form form = new Form())
+			{
+				form.Controls.Add(frame);
+				frame.View = new OnePageView(document, frame.Manager);
+				typeof(ViewingExample).GetMethod("Find", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { frame, false });
+				Assert.Equal("Viewing: Unknown element", form.Text);
+			}
+		}
+
+		[Fact]
+		public void InplaceEditCoversTheElementAndRepaintsItsNewText()
+		{
+			using (Form form = new Form())
+			{
+				form.ClientSize = frame.Size;
+				form.Controls.Add(frame);
+				frame.View = new OnePageView(document, frame.Manager);
+				ViewingExample.TextElement element = (ViewingExample.TextElement)Element(2, 1);
+				frame.View.EnsureVisible(element);
+				ViewingExample.TextEditor editor = new ViewingExample.TextEditor();
+				Control box = editor.CreateControl(element, frame);
+				Assert.Equal((int)(frame.View.GetElementBounds(element).Height * ViewManager.ScreenDPI / 300), box.Height);
+				form.Show();
+				Application.DoEvents();
+				int paints = 0;
+				frame.Paint += (s, e) => paints++;
+				box.Text = "Edited";
+				editor.EndEdit(element, box);
+				Application.DoEvents();
+				Assert.Equal("Edited", element.Text);
+				Assert.True(paints > 0);
+			}
+		}
 	}
 }

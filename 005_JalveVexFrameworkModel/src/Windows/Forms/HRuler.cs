@@ -21,6 +21,8 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 			using(Brush brush = new SolidBrush(SystemColors.Control)) {
 				e.Graphics.FillRectangle(brush, ClientRectangle);
 			}
+			// The corner left of Indent stays the control's colour.
+			e.Graphics.SetClip(new Rectangle(Indent, 0, Size.Width - Indent, Size.Height));
 			using(Brush brush = new SolidBrush(Color.LightGray)) {
 				e.Graphics.FillRectangle(brush, (float)ToScreen(ViewLocation), 0, (float)(ViewSize * ScreenDPI / 300), Size.Height);
 			}
@@ -35,8 +37,11 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 						for(int sign = 1; sign >= -1; sign -= 2) {
 							for(int n = 0; ; n++) {
 								int dX = (int)ToScreen(ViewLocation + sign * n * step * MeasureUnits.K * Zoom.Scale);
-								if(dX > Size.Width || dX < Indent) {
+								if(dX > Size.Width || sign < 0 && dX < Indent) {
 									break;
+								}
+								if(dX < Indent) {
+									continue;
 								}
 								e.Graphics.DrawLine(pen, dX, Size.Height - 2, dX, Size.Height - 12);
 								e.Graphics.DrawString((sign * n * step).ToString(), font, brush, dX + 1, 0);

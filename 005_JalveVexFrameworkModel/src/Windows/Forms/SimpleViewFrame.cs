@@ -90,16 +90,27 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 			}
 			Rectangle view = ViewRectangle;
 			Rectangle clip = Rectangle.Intersect(e.ClipRectangle, view);
-			clip.Offset(-view.X, -view.Y);
-			double k = 300 / ViewManager.ScreenDPI;
-			GraphicStream stream = new GDIPlusStream(e.Graphics);
-			e.Graphics.TranslateTransform((float)(view.X * k), (float)(view.Y * k));
-			e.Graphics.SetClip(new RectangleF(0, 0, (float)(view.Width * k), (float)(view.Height * k)));
-			stream.SetSmoothMode(true);
-			PaintArguments args = new PaintArguments(stream, new VectorRectangle(clip.X * k, clip.Y * k, clip.Width * k, clip.Height * k));
-			View.Paint(args);
-			if(tool != null) {
-				tool.Paint(args);
+			if(clip.IsEmpty) {
+				return;
+			}
+			// The view is painted into a bitmap of the clip: libgdiplus moves a Graphics clip with
+			// every later transform, so the bitmap's edges bound the painting instead.
+			using(Bitmap bitmap = new Bitmap(clip.Width, clip.Height)) {
+				bitmap.SetResolution((float)ViewManager.ScreenDPI, (float)ViewManager.ScreenDPI);
+				using(Graphics graphics = Graphics.FromImage(bitmap)) {
+					graphics.Clear(BackColor);
+					double k = 300 / ViewManager.ScreenDPI;
+					GraphicStream stream = new GDIPlusStream(graphics);
+					graphics.TranslateTransform((float)((view.X - clip.X) * k), (float)((view.Y - clip.Y) * k));
+					clip.Offset(-view.X, -view.Y);
+					stream.SetSmoothMode(true);
+					PaintArguments args = new PaintArguments(stream, new VectorRectangle(clip.X * k, clip.Y * k, clip.Width * k, clip.Height * k));
+					View.Paint(args);
+					if(tool != null) {
+						tool.Paint(args);
+					}
+				}
+				e.Graphics.DrawImageUnscaled(bitmap, clip.X + view.X, clip.Y + view.Y);
 			}
 		}
 

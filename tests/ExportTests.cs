@@ -57,6 +57,7 @@ namespace JalveVex.Tests
 			GraphicStream stream = FlashExport.Instance.GetGraphicStream(ms, new Vector(100, 50));
 			stream.FillRectangle(new SolidFill(Color.Red), new VectorRectangle(0, 0, 150, 75));
 			stream.DrawLine(new SimpleStroke(LineStyle.Solid, Color.Black, 0), new[] { new Vector(50, 25), new Vector(100, 50) });
+			stream.DrawText("Text", new Font("Arial", 8), new SolidFill(Color.Black), new VectorRectangle(30, 15, 150, 60), ContentAlignment.TopLeft);
 			stream.Flush();
 
 			long[] frame;
@@ -66,14 +67,16 @@ namespace JalveVex.Tests
 			List<int> depths = new List<int>();
 			foreach (KeyValuePair<int, byte[]> tag in tags)
 			{
-				if (tag.Key == 32)
+				if (tag.Key == 32 || tag.Key == 37)
 					bounds.Add(new BitReader(tag.Value, 2).Rect());
 				if (tag.Key == 26)
 					depths.Add(BitConverter.ToUInt16(tag.Value, 1));
 			}
 			Assert.Equal(new long[] { 0, 960, 0, 480 }, bounds[0]);
 			Assert.Equal(new long[] { 320, 640, 160, 320 }, bounds[1]);
-			Assert.Equal(new[] { 1, 2 }, depths);
+			// an edit text's bounds reach the 40 twips that Flash leaves inside each edge
+			Assert.Equal(new long[] { 152, 1192, 56, 520 }, bounds[2]);
+			Assert.Equal(new[] { 1, 2, 3 }, depths);
 			Assert.Equal(1, tags[tags.Count - 2].Key);
 			Assert.Equal(0, tags[tags.Count - 1].Key);
 		}

@@ -117,7 +117,9 @@ namespace JalveVex.Tests
 
 			byte[] xml = Get("format=xml&Slider.Value=70", out contentType);
 			Assert.StartsWith("application/xml", contentType);
-			Instrument instrument = (Instrument)XSerializationManager.Read(new StreamReader(new MemoryStream(xml)));
+			XmlDocument document = new XmlDocument();
+			document.Load(new MemoryStream(xml));
+			Instrument instrument = (Instrument)XSerializationManager.Read(new StringReader(document.OuterXml));
 			Assert.Equal(70, ((Slider)instrument.GetByName("Slider")).Value);
 		}
 	}

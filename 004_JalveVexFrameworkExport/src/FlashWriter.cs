@@ -155,7 +155,8 @@ namespace JalveVex.Framework.Export
 			FlashVector topLeft = new FlashVector( rect.TopLeft );
 			FlashVector bottomRight = new FlashVector( rect.BottomRight );
 			BitArrayList bounds = new BitArrayList();
-			AddRect( bounds, topLeft.X, bottomRight.X, topLeft.Y, bottomRight.Y );
+			//Flash draws an edit text 2 pixels (40 twips) inside each edge of its bounds
+			AddRect( bounds, topLeft.X - 40, bottomRight.X + 40, topLeft.Y - 40, bottomRight.Y + 40 );
 			w.Write( ToBytes( bounds ) );
 			//has text, word wrap, multiline, read only, has text colour, has font; has layout, no select
 			w.Write( (byte)0xED );

@@ -225,7 +225,7 @@ namespace JalveVex.Instrumentation.Web
             {
                 if (format == "xml")
                 {
-                    using (StreamWriter sw = new StreamWriter(target))
+                    using (StreamWriter sw = new StreamWriter(target, Encoding.Unicode))
                     {
                         sw.Write(InstrumentData);
                     }

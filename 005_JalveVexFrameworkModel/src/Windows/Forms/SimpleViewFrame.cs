@@ -102,15 +102,14 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 					double k = 300 / ViewManager.ScreenDPI;
 					GraphicStream stream = new GDIPlusStream(graphics);
 					graphics.TranslateTransform((float)((view.X - clip.X) * k), (float)((view.Y - clip.Y) * k));
-					clip.Offset(-view.X, -view.Y);
 					stream.SetSmoothMode(true);
-					PaintArguments args = new PaintArguments(stream, new VectorRectangle(clip.X * k, clip.Y * k, clip.Width * k, clip.Height * k));
+					PaintArguments args = new PaintArguments(stream, new VectorRectangle((clip.X - view.X) * k, (clip.Y - view.Y) * k, clip.Width * k, clip.Height * k));
 					View.Paint(args);
 					if(tool != null) {
 						tool.Paint(args);
 					}
 				}
-				e.Graphics.DrawImageUnscaled(bitmap, clip.X + view.X, clip.Y + view.Y);
+				e.Graphics.DrawImageUnscaled(bitmap, clip.Location);
 			}
 		}
 

@@ -58,6 +58,7 @@ namespace JalveVex.Tests
 			stream.FillRectangle(new SolidFill(Color.Red), new VectorRectangle(0, 0, 150, 75));
 			stream.DrawLine(new SimpleStroke(LineStyle.Solid, Color.Black, 0), new[] { new Vector(50, 25), new Vector(100, 50) });
 			stream.DrawText("Text", new Font("Arial", 8), new SolidFill(Color.Black), new VectorRectangle(30, 15, 150, 60), ContentAlignment.TopLeft);
+			stream.DrawText("Up", new Font("Arial", 8), new SolidFill(Color.Black), new Vector(150, 150), 90);
 			stream.Flush();
 
 			long[] frame;
@@ -65,18 +66,29 @@ namespace JalveVex.Tests
 			Assert.Equal(new long[] { 0, 2000, 0, 1000 }, frame);
 			List<long[]> bounds = new List<long[]>();
 			List<int> depths = new List<int>();
+			List<long[]> rotations = new List<long[]>();
 			foreach (KeyValuePair<int, byte[]> tag in tags)
 			{
 				if (tag.Key == 32 || tag.Key == 37)
 					bounds.Add(new BitReader(tag.Value, 2).Rect());
 				if (tag.Key == 26)
+				{
 					depths.Add(BitConverter.ToUInt16(tag.Value, 1));
+					BitReader matrix = new BitReader(tag.Value, 5);
+					matrix.U(1);
+					int n = (int)matrix.U(5);
+					matrix.S(n); matrix.S(n); matrix.U(1);
+					n = (int)matrix.U(5);
+					rotations.Add(new[] { matrix.S(n), matrix.S(n) });
+				}
 			}
 			Assert.Equal(new long[] { 0, 960, 0, 480 }, bounds[0]);
 			Assert.Equal(new long[] { 320, 640, 160, 320 }, bounds[1]);
 			// an edit text's bounds reach the 40 twips that Flash leaves inside each edge
 			Assert.Equal(new long[] { 152, 1192, 56, 520 }, bounds[2]);
-			Assert.Equal(new[] { 1, 2, 3 }, depths);
+			Assert.Equal(new[] { 1, 2, 3, 4 }, depths);
+			// the text drawn at 90 degrees is placed rotated about its centre
+			Assert.Equal(new long[] { 65536, -65536 }, rotations[3]);
 			Assert.Equal(1, tags[tags.Count - 2].Key);
 			Assert.Equal(0, tags[tags.Count - 1].Key);
 		}
@@ -94,10 +106,11 @@ namespace JalveVex.Tests
 			stream.DrawRectangle(new SimpleStroke(LineStyle.Dash, Color.Blue, 2), new VectorRectangle(10, 10, 50, 40));
 			stream.EndGroup();
 			stream.FillEllipse(new LinearGradientFill(Color.White, Color.Black, 90), new VectorRectangle(0, 0, 100, 50));
+			stream.DrawText("Größe Привет", new Font("Arial", 8), new SolidFill(Color.Black), new Vector(50, 50), 0);
 			stream.Flush();
 
 			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(System.Text.Encoding.ASCII.GetString(ms.ToArray()));
+			doc.Load(new MemoryStream(ms.ToArray()));
 			XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
 			ns.AddNamespace("s", "http://www.w3.org/2000/svg");
 			XmlElement svg = doc.DocumentElement;
@@ -115,6 +128,7 @@ namespace JalveVex.Tests
 			string id = ellipse.GetAttribute("fill").Substring(5).TrimEnd(')');
 			XmlElement gradient = (XmlElement)svg.SelectSingleNode("s:linearGradient[@id='" + id + "']", ns);
 			Assert.Equal("#000000", ((XmlElement)gradient.LastChild).GetAttribute("stop-color"));
+			Assert.Equal("Größe Привет", svg.SelectSingleNode("s:text", ns).InnerText);
 		}
 
 		[Fact]
@@ -142,6 +156,10 @@ namespace JalveVex.Tests
 			}
 			Assert.True(curves >= 16);
 			Assert.Equal(new FlashVector(new Vector(200, 100)), position);
+			// a curve that starts straight down: one quadratic record for each quarter of it
+			GraphicsPath down = new GraphicsPath();
+			down.AddBezier(0, 0, 0, 200, 50, 200, 200, 200);
+			Assert.Equal(1 + 4, new FlashPath(down).RecordsLength);
 		}
 
 		[Fact]
@@ -153,6 +171,15 @@ namespace JalveVex.Tests
 			Assert.Equal(new FlashVector(-3, -3), nearly.Get(4).Point);
 			FlashPath open = new FlashPath(new[] { new Vector(0, 0), new Vector(100, 0), new Vector(100, 100), new Vector(50, 50) }, types);
 			Assert.Equal(4, open.PathLength);
+			// an open line, then a rectangle: the rectangle's closing side ends at its own start
+			GraphicsPath figures = new GraphicsPath();
+			figures.AddLine(0, 0, 100, 0);
+			figures.AddRectangle(new RectangleF(200, 200, 100, 100));
+			FlashPath closed = new FlashPath(figures);
+			FlashVector position = FlashVector.Empty;
+			for (int i = 0; i < closed.PathLength; i++)
+				position = closed.Get(i).Type == FlashPointType.MovePoint ? closed.Get(i).Point : position + closed.Get(i).Point;
+			Assert.Equal(new FlashVector(new Vector(200, 200)), position);
 			Assert.Throws<ArgumentException>(() => new FlashPath(new[] { new Vector(0, 0), new Vector(1, 1) },
 				new[] { FlashPointType.LinePoint, FlashPointType.LinePoint }));
 		}

@@ -349,12 +349,13 @@ namespace JalveVex.Framework.Export
 			//restore the former unit of source rectangle
 			srcRect = srcRect / coefo;
 
-			//create a Bitmap with the image size
-			Image imageDraw = new Bitmap( (int)srcRect.Width, (int)srcRect.Height );
+			//create a Bitmap with the image size in pixels
+			Vector pixels = srcRect.Size * coefo / Unit.Pixel.K;
+			Image imageDraw = new Bitmap( (int)pixels.X, (int)pixels.Y );
 
 			//draw the image in the created bitmap
 			Graphics graphicsDraw = Graphics.FromImage( imageDraw );
-			graphicsDraw.DrawImage( image, new Rectangle( 0, 0, (int)srcRect.Width, (int)srcRect.Height ),
+			graphicsDraw.DrawImage( image, new Rectangle( 0, 0, (int)pixels.X, (int)pixels.Y ),
 				(RectangleF)srcRect, srcUnit );
 
 			//draw the image
@@ -362,8 +363,9 @@ namespace JalveVex.Framework.Export
 				new Vector( destRect.Width, destRect.Height ) );
 			writer.PlaceObject2( index );
 
-			//release the drawing surface
+			//release the drawing surface and the bitmap
 			graphicsDraw.Dispose();
+			imageDraw.Dispose();
 		}
 
 		public override void DrawText( string str, Font font, Fill fill,
@@ -385,8 +387,9 @@ namespace JalveVex.Framework.Export
 			ushort index = writer.DrawText( rect, str, font, fill.GetReplaceColor(),
 				StringAlignment.Center);		
 
-			//create empty rotation transformation
+			//rotate the text about its centre point
 			Matrix m = new Matrix( );
+			m.RotateAt( (float)angle, new PointF( (float)centerPoint.X, (float)centerPoint.Y ) );
 
 			//place the text object in the frame
 			writer.PlaceObject2( index, m );
@@ -457,9 +460,10 @@ namespace JalveVex.Framework.Export
 		public override void DrawHtmlText( VectorRectangle layoutRect, FormattedText formatedText )
 		{
 			// The HTML text is written as plain characters in a fixed font and colour.
-			this.DrawText( formatedText.GetHtmlText( ), new Font( "Arial", 12 ),
-				new SolidFill( Color.Black ), layoutRect,
-				ContentAlignment.MiddleCenter );
+			using ( Font font = new Font( "Arial", 12 ) )
+				this.DrawText( formatedText.GetHtmlText( ), font,
+					new SolidFill( Color.Black ), layoutRect,
+					ContentAlignment.MiddleCenter );
 		}
 
 		//draws arbitrary path

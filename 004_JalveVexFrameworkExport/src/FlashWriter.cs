@@ -131,6 +131,7 @@ namespace JalveVex.Framework.Export
 			FlashVector bottomRight = new FlashVector( position + size );
 			Matrix m = new Matrix( (float)( bottomRight.X - topLeft.X ) / bitmap.Width, 0, 0,
 				(float)( bottomRight.Y - topLeft.Y ) / bitmap.Height, topLeft.X, topLeft.Y );
+			bitmap.Dispose();
 			BitArrayList matrix = new BitArrayList();
 			AddMatrix( matrix, m );
 			MemoryStream fill = new MemoryStream();

@@ -75,8 +75,7 @@ namespace JalveVex.Framework.Export
 
 				//find the first present point in the path
 				int start = 0;
-				// Reads past the end and throws when every point is a MOVETO point.
-				while ( Get( start ).Type == FlashPointType.MovePoint )
+				while ( ( start < length ) && ( Get( start ).Type == FlashPointType.MovePoint ) )
 					++start;
 
 				//initialize the vestor sum 
@@ -194,6 +193,8 @@ namespace JalveVex.Framework.Export
 						this.Add( new FlashPathPoint(
 							new FlashVector( (Vector)points[ i ] ),
 							FlashPointType.MovePoint ) );
+						//the new figure starts here
+						last = i - 1;
 						break;
 
 					//if this is L - line point
@@ -311,7 +312,7 @@ namespace JalveVex.Framework.Export
 			int start = 0;
 
 			//while first point is not valid, take next
-			while ( Get( start ).Type == FlashPointType.MovePoint )
+			while ( ( start < PathLength ) && ( Get( start ).Type == FlashPointType.MovePoint ) )
 				++start;
 			
 			//initialize vestor sum
@@ -496,6 +497,8 @@ namespace JalveVex.Framework.Export
 		private double a;
 		private double b;
 		private double c;
+		//a vertical tangent is the line x = c
+		private bool vertical;
 
 		//init structure with explicit function and point
 		public PointTangent( FlashVector point, FlashVector toPoint )
@@ -505,9 +508,10 @@ namespace JalveVex.Framework.Export
 			this.a = 0;
 			this.b = 0;
 			this.c = 0;
+			this.vertical = point.X == toPoint.X;
 
 			//detect arithmetic discontinuity
-			if ( point.X == toPoint.X )
+			if ( vertical )
 			{
 				//exception is thrown in case of infinite derivity
 				if ( point.Y == toPoint.Y )
@@ -532,10 +536,10 @@ namespace JalveVex.Framework.Export
 			this.a = 0;
 			this.b = 0;
 			this.c = 0;
+			// A zero X derivative means a vertical tangent.
+			this.vertical = derivativeX == 0;
 
-			// A zero X derivative means a vertical tangent; at X = 0 it again matches the
-			// horizontal case.
-			if ( derivativeX != 0 )
+			if ( !vertical )
 			{
 				a = derivativeY / derivativeX;
 				b = point.Y - a * point.X;
@@ -557,9 +561,9 @@ namespace JalveVex.Framework.Export
 		public bool HasCross( PointTangent cross )
 		{
 			// Equal slopes mean parallel lines, and two vertical lines never cross.
-			if ( ( c == 0 ) && ( cross.c == 0 ) && ( a == cross.a ) )
+			if ( !vertical && !cross.vertical && ( a == cross.a ) )
 				return false;
-			if ( ( c != 0 ) && ( cross.c != 0 ) )
+			if ( vertical && cross.vertical )
 				return false;
 			else
 				return true;
@@ -570,7 +574,7 @@ namespace JalveVex.Framework.Export
 		{
 			//detect infinity tangents without arithmetic discontinuity
 			//otherwise devision by zero
-			if ( ( c == 0 ) && ( cross.c == 0 ) )
+			if ( !vertical && !cross.vertical )
 			{
 				//if are parallel
 				if ( a == cross.a )
@@ -584,10 +588,10 @@ namespace JalveVex.Framework.Export
 			else
 			{
 				//if this is infinite and cross is weird
-				if ( c != 0 )
+				if ( vertical )
 				{
 					//return if tangents aren't cross
-					if ( cross.c != 0 )
+					if ( cross.vertical )
 						return FlashVector.Empty;
 
 					//otherwise return cross like

@@ -62,7 +62,7 @@ namespace JalveVex.Framework.Export
 		public override GraphicStream GetGraphicStream(Stream stream, Vector size)
 		{
 			// Kept in a field so Flush can reach it; each call replaces the previous writer.
-			xmlWriter = new System.Xml.XmlTextWriter(stream, Encoding.ASCII);
+			xmlWriter = new System.Xml.XmlTextWriter(stream, Encoding.UTF8);
 
 			// The viewport starts at the origin and spans size scaled by Unit.Pixel.K.
 			return new SVGStream(xmlWriter, size, new VectorRectangle(Vector.Empty, size*Unit.Pixel.K));

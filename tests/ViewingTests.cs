@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Reflection;
 using System.Windows.Forms;
 using Examples;
+using JalveVex.Framework;
 using JalveVex.Framework.Drawing;
 using JalveVex.Framework.Model;
 using JalveVex.Framework.Model.ToolAreas;
@@ -33,6 +36,34 @@ namespace JalveVex.Tests
 		IDocumentElement Element(int page, int index)
 		{
 			return (IDocumentElement)((Page)document.Pages[page]).Elements[index];
+		}
+
+		// A group that maps its children's points through a matrix.
+		class Transformed : ITransformElement, ICompositeElement
+		{
+			ICompositeElement parent;
+			Matrix matrix;
+			public Transformed(ICompositeElement parent, Matrix matrix) { this.parent = parent; this.matrix = matrix; }
+			public ICompositeElement Parent { get { return parent; } }
+			public IList Elements { get { return new ArrayList(); } }
+			public VectorRectangle GetBoundedBox() { return VectorRectangle.Empty; }
+			public JalveVex.Framework.IElement GetElementAt(Vector point) { return null; }
+			public void Paint(PaintArguments args) { }
+			public Vector TransformFromElement(Vector point) { return Apply(matrix, point); }
+			public Vector TransformToElement(Vector point) { Matrix inverse = matrix.Clone(); inverse.Invert(); return Apply(inverse, point); }
+			static Vector Apply(Matrix m, Vector v) { PointF[] p = { new PointF((float)v.X, (float)v.Y) }; m.TransformPoints(p); return (Vector)p[0]; }
+		}
+
+		// A page that is a bookmark itself and keeps the clip it was last painted with.
+		class CoverPage : Page, IPage, IDocumentElement
+		{
+			public VectorRectangle Clip;
+			public CoverPage(Vector size) : base(size) { }
+			public new void Paint(PaintArguments args) { Clip = args.ClipRectangle; }
+			public string Bookmark { get { return "#Cover"; } }
+			public string Hyperlink { get { return ""; } }
+			public string Tooltip { get { return ""; } }
+			public bool FindText(string text, CompareOptions options) { return false; }
 		}
 
 		[Fact]
@@ -83,6 +114,18 @@ namespace JalveVex.Tests
 			FindTextArgument up = new FindTextArgument("page", CompareOptions.IgnoreCase, FindDirection.Up);
 			Assert.Same(Element(2, 0), view.FindFirst(up));
 			Assert.Null(view.FindFirst(new FindTextArgument("absent", CompareOptions.None, FindDirection.Down)));
+
+			// past the last match going down, the way back up starts on the same page
+			FindTextArgument e = new FindTextArgument("e", CompareOptions.IgnoreCase, FindDirection.Down);
+			view.FindFirst(e);
+			while (view.FindNext(e) != null)
+			{
+			}
+			Assert.Same(Element(2, 0), view.FindNext(new FindTextArgument("e", CompareOptions.IgnoreCase, FindDirection.Up)));
+			// two matches on one line
+			((Page)document.Pages[0]).Add(new ViewingExample.TextElement(new VectorRectangle(1550, 200, 100, 200), "page too"));
+			Assert.Same(Element(0, 0), view.FindFirst(args));
+			Assert.Same(Element(0, 2), view.FindNext(args));
 		}
 
 		[Fact]
@@ -101,6 +144,11 @@ namespace JalveVex.Tests
 			frame.Tool.MouseDown(new MouseArguments(link.X, link.Y, MouseButtons.Left, 0));
 			frame.Tool.MouseUp(new MouseArguments(link.X, link.Y, MouseButtons.Left, 0));
 			Assert.Equal(0, view.PageNumber);
+
+			// a page that is a bookmark itself is found only by its own name
+			document.Pages.Insert(0, new CoverPage(PageSize));
+			Assert.Same(Element(1, 1), view.FindBookmark("#Introduction"));
+			Assert.Same(document.Pages[0], view.FindBookmark("#Cover"));
 		}
 
 		[Fact]
@@ -119,6 +167,78 @@ namespace JalveVex.Tests
 			Assert.Same(Element(2, 0), view.GetElementAt(inThird));
 			view.PageNumber = 2;
 			Assert.Equal(2, view.PageNumber);
+		}
+
+		[Fact]
+		public void MultiPageViewShowsTheGroupOfAnyPage()
+		{
+			for (int i = 3; i < 18; i++)
+				document.Pages.Add(new Page(PageSize));
+			MultiPageView view = new MultiPageView(document, frame.Manager, 2, 2);
+			frame.View = view;
+			view.PageNumber = 4;
+			view.PageNumber = 16;
+			Assert.Equal(16, view.PageNumber);
+			// the last group is half full; its first page scrolled out of view
+			view.Zoom = new Zoom(2);
+			view.Origin = new Vector(-100000, view.Origin.Y);
+			Assert.Equal(17, view.PageNumber);
+			// a larger grid still shows the page
+			view.HorizontalPageCount = 3;
+			view.VerticalPageCount = 3;
+			Assert.InRange(view.PageNumber, 9, 17);
+			Assert.Equal(-1, new MultiPageView(new Document(), frame.Manager, 2, 2).PageNumber);
+		}
+
+		[Fact]
+		public void ToElementUndoesToViewUnderNestedTransforms()
+		{
+			foreach (int page in new[] { 0, 1, 2 })
+			{
+				JalveVex.Framework.Model.Viewing.View view = page == 0 ? new OnePageView(document, frame.Manager) : page == 1 ? (JalveVex.Framework.Model.Viewing.View)new ContinuedPageView(document, frame.Manager) : new ElementView((Page)document.Pages[2], frame.Manager);
+				frame.View = view;
+				view.Zoom = new Zoom(0.5);
+				Transformed outer = new Transformed((Page)document.Pages[page], new Matrix(2, 0, 0, 2, 0, 0));
+				Transformed inner = new Transformed(outer, new Matrix(1, 0, 0, 1, 100, 50));
+				Vector back = view.ToElement(inner, view.ToView(inner, new Vector(30, 40)));
+				Assert.Equal(30, back.X, 2);
+				Assert.Equal(40, back.Y, 2);
+			}
+		}
+
+		[Fact]
+		public void PagesAreGivenTheClipInTheirOwnUnits()
+		{
+			CoverPage cover = new CoverPage(PageSize);
+			document.Pages.Insert(0, cover);
+			ViewingExample.TextElement corner = cover.Add(new ViewingExample.TextElement(VectorRectangle.Empty, ""));
+			VectorRectangle clip = new VectorRectangle(700, 400, 200, 100);
+			foreach (DocumentView view in new DocumentView[] { new OnePageView(document, frame.Manager), new MultiPageView(document, frame.Manager, 2, 2), new ContinuedPageView(document, frame.Manager) })
+			{
+				frame.View = view;
+				view.Zoom = new Zoom(0.5);
+				Vector origin = view.ToView(corner, Vector.Empty);
+				using (Bitmap image = new Bitmap(10, 10))
+				using (Graphics graphics = Graphics.FromImage(image))
+					view.Paint(new PaintArguments(new GDIPlusStream(graphics), clip));
+				Assert.Equal(new VectorRectangle((clip.Location - origin) / 0.5, clip.Size / 0.5), cover.Clip);
+			}
+			// a document with no pages paints an empty view
+			using (Bitmap image = new Bitmap(10, 10))
+			using (Graphics graphics = Graphics.FromImage(image))
+				new OnePageView(new Document(), frame.Manager).Paint(new PaintArguments(new GDIPlusStream(graphics), clip));
+		}
+
+		[Fact]
+		public void ZoomRegionOverPagesWithGapsCentresTheRegion()
+		{
+			ContinuedPageView view = new ContinuedPageView(document, frame.Manager);
+			frame.View = view;
+			view.Zoom = new Zoom(0.1);
+			view.ZoomRegion(view.GetElementBounds(Element(2, 0)));
+			Vector center = view.GetElementBounds(Element(2, 0)).Center;
+			Assert.Equal(frame.Manager.ClientSize.X / 2, center.X, 6);
+			Assert.Equal(frame.Manager.ClientSize.Y / 2, center.Y, 6);
 		}
 
 		[Fact]

@@ -80,14 +80,15 @@ namespace JalveVex.Framework.Model.Viewing
 
 		public override Vector ToElement(IElement element, Vector point)
 		{
-            Vector ptr = ScaleFromScreen(point);
             IElement current = element;
             IElement top_elem = element;
+            // The transforms are undone from the page down to the element.
+            System.Collections.ArrayList transforms = new System.Collections.ArrayList();
             while (current != null)
             {
                 ITransformElement te = current as ITransformElement;
                 if (te != null)
-                    ptr = te.TransformToElement(ptr);
+                    transforms.Insert(0, te);
                 top_elem = current;
                 current = current.Parent;
             }
@@ -96,7 +97,10 @@ namespace JalveVex.Framework.Model.Viewing
             // gives null here, which also fails the check.
             if (!Document.Pages.Contains(page))
                 throw new ArgumentException("Unknown element");
-            return ptr + ScaleFromScreen(GetPageLocation(page));
+            Vector ptr = ScaleFromScreen(point - GetPageLocation(page));
+            foreach (ITransformElement te in transforms)
+                ptr = te.TransformToElement(ptr);
+            return ptr;
 		}
 
 		public override VectorRectangle GetElementBounds(IElement element)
@@ -253,9 +257,9 @@ namespace JalveVex.Framework.Model.Viewing
 					IGridService gridService = (IGridService)Manager.GetService(typeof(IGridService));
 					if (gridService!=null)
 						gridService.Paint(args.Stream, new VectorRectangle(0, 0, pageRectangle.Width, pageRectangle.Height), DocumentDPI/ScreenDPI, Zoom.Scale);
-					// The clip rectangle is shifted into the page's own coordinates before the
-					// page paints itself.
-					page.Paint(new PaintArguments(args.Stream, new VectorRectangle(args.ClipRectangle.Location - placeRect.Location, args.ClipRectangle.Size)));
+					// The clip rectangle is shifted and scaled into the page's own coordinates before
+					// the page paints itself.
+					page.Paint(new PaintArguments(args.Stream, ScaleFromScreen(new VectorRectangle(args.ClipRectangle.Location - placeRect.Location, args.ClipRectangle.Size))));
 					args.Stream.EndGroup();
 					if (CurrentElement != null && Document.Pages.IndexOf(page) == CurrentElementPage)
 					{

@@ -52,10 +52,9 @@ namespace JalveVex.Framework.Model.Viewing
 		{
 			foreach (IElement el in from)
 			{
-				// Matches are keyed by their view-space Y, so the list is ordered top to bottom.
-				// SortedList throws on a duplicate key, which happens when two matches share a top
-				// coordinate.
-				to.Add(ToView(el as IElement, el.GetBoundedBox().Location).Y, el);
+				// Matches are keyed by their view-space Y, then by the order they were found, so the
+				// list is ordered top to bottom and two matches may share a top coordinate.
+				to.Add(Tuple.Create(ToView(el as IElement, el.GetBoundedBox().Location).Y, to.Count), el);
 			}
 		}
 		protected void FindText(FindTextArgument args, ICompositeElement composite, ArrayList elements)
@@ -144,6 +143,7 @@ namespace JalveVex.Framework.Model.Viewing
 						currentElementPage = i;
 						currentElement = currentPageElements.GetByIndex(currentPageElements.Count-1) as IDocumentElement;
 						EnsureVisible(currentElement as IElement);
+						Manager.Invalidate();
 						Manager.EndUpdate();
 						return currentElement;
 					}
@@ -184,7 +184,6 @@ namespace JalveVex.Framework.Model.Viewing
 			}
 			else
 			{
-				currentPageElements.Clear();
 				if (args.FindDirection == FindDirection.Down)
 				{
 					for (int i=currentElementPage+1; i<Document.Pages.Count; i++)
@@ -198,6 +197,7 @@ namespace JalveVex.Framework.Model.Viewing
 						if (elements.Count > 0)
 						{
 							PageNumber = i;
+							currentPageElements.Clear();
 							CopyElements(elements, currentPageElements);
 							currentElementPage = i;
 							currentElement = currentPageElements.GetByIndex(0) as IDocumentElement;
@@ -222,6 +222,7 @@ namespace JalveVex.Framework.Model.Viewing
 						if (elements.Count > 0)
 						{
 							PageNumber = i;
+							currentPageElements.Clear();
 							CopyElements(elements, currentPageElements);
 							currentElementPage = i;
 							currentElement = currentPageElements.GetByIndex(currentPageElements.Count-1) as IDocumentElement;
@@ -234,8 +235,8 @@ namespace JalveVex.Framework.Model.Viewing
 					}
 				}
 			}
-			// Null when there are no further matches in that direction. The current page and
-			// element are left unchanged, but the page's match list has already been cleared.
+			// Null when there are no further matches in that direction. The current page, element
+			// and the page's match list are left unchanged.
 			return null;
 		}
 		/// <summary>
@@ -248,10 +249,9 @@ namespace JalveVex.Framework.Model.Viewing
 			IDocumentElement e = null;
 			foreach (IPage page in Document.Pages)
 			{
-				// A page that is itself an IDocumentElement is returned without comparing its
-				// bookmark.
+				// A page that is itself an IDocumentElement is returned when its bookmark matches.
 				IDocumentElement de = page as IDocumentElement;
-				if (de!=null)
+				if (de!=null && de.Bookmark==bookmark)
 				{
 					e = de;
 					break;

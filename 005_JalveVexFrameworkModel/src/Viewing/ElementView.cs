@@ -120,13 +120,14 @@ namespace JalveVex.Framework.Model.Viewing
 			IElement current = element;
 			IElement top_elem = null;
 			// The origin is removed and the scale undone first, then each transforming ancestor is
-			// applied going up to the root.
+			// undone going down from the root to the element.
 			Vector newLoc = ScaleFromScreen(point - Origin);
+			ArrayList transforms = new ArrayList();
 			while (current != null)
 			{
 				ITransformElement te = current as ITransformElement;
 				if (te != null)
-					newLoc = te.TransformToElement(newLoc);
+					transforms.Insert(0, te);
 				top_elem = current;
 				current = current.Parent;
 			}
@@ -134,6 +135,8 @@ namespace JalveVex.Framework.Model.Viewing
 			// another tree.
 			if (top_elem != Element)
 				throw new ArgumentException("View not contain element");
+			foreach (ITransformElement te in transforms)
+				newLoc = te.TransformToElement(newLoc);
 			return newLoc;
 		}
 

@@ -69,7 +69,11 @@ namespace JalveVex.Framework.Model.Viewing
           {
             throw new ArgumentException("Invalid value");
           }
+          // The group is recomputed so that it still holds the page shown first.
+          int first = FirstVisiblePage;
           horizontalPageCount = value;
+          if (first > 0)
+            groupNumber = first / (HorizontalPageCount * VerticalPageCount);
           Manager.Invalidate();
         }
       }
@@ -89,7 +93,10 @@ namespace JalveVex.Framework.Model.Viewing
           {
               throw new ArgumentException("Invalid value");
           }
+          int first = FirstVisiblePage;
           verticalPageCount = value;
+          if (first > 0)
+            groupNumber = first / (HorizontalPageCount * VerticalPageCount);
           Manager.Invalidate();
         }
       }
@@ -170,6 +177,11 @@ namespace JalveVex.Framework.Model.Viewing
       {
         // PageNumber is the visible page nearest the client origin. If the remembered page has
         // scrolled fully out of view, it moves to a page that still overlaps the client area.
+        // With no pages there is no group and no page.
+        if (FirstVisiblePage == -1)
+        {
+            return -1;
+        }
         if (FirstVisiblePage != -1 && pageNumber == -1)
         {
 			pageNumber = GetPageAt(new JalveVex.Framework.Drawing.Vector(0,0));
@@ -186,7 +198,7 @@ namespace JalveVex.Framework.Model.Viewing
                     // shift the result again.
                     for (int i = 1; i < VerticalPageCount * HorizontalPageCount; i++)
                     {
-                        if (pageNumber + i >= FirstVisiblePage && pageNumber + i < FirstVisiblePage + VerticalPageCount * HorizontalPageCount && (GetPageBounds(pageNumber + i) & bounds) != JalveVex.Framework.Drawing.VectorRectangle.Empty)
+                        if (pageNumber + i >= FirstVisiblePage && pageNumber + i < FirstVisiblePage + VerticalPageCount * HorizontalPageCount && pageNumber + i < Document.Pages.Count && (GetPageBounds(pageNumber + i) & bounds) != JalveVex.Framework.Drawing.VectorRectangle.Empty)
                         {
                             pageNumber += i;
                         }
@@ -212,9 +224,8 @@ namespace JalveVex.Framework.Model.Viewing
                 {
                     throw new ArgumentException("Invalid page number");
                 }
-                // This compares a group index with a page index. FirstVisiblePage is only assigned
-                // when the two differ.
-                if (value / (HorizontalPageCount * VerticalPageCount) != FirstVisiblePage)
+                // The group that holds the page is shown when it is not shown already.
+                if (value / (HorizontalPageCount * VerticalPageCount) != GroupNumber)
                 {
                     FirstVisiblePage = value;
                 }
@@ -441,7 +452,7 @@ namespace JalveVex.Framework.Model.Viewing
                         args.Stream.DrawRectangle(new SimpleStroke(LineStyle.Solid, Color.Black, ScaleFromScreen(1 * ((double)DocumentDPI) / ((double)ScreenDPI))),
                             new VectorRectangle(0, 0, page.PageSize.Width, page.PageSize.Height));
                         page.Paint(new PaintArguments( args.Stream,
-                            new VectorRectangle(new JalveVex.Framework.Drawing.Vector(0, 0), clipRectangle.Size)));
+                            ScaleFromScreen(new VectorRectangle(clipRectangle.Location - dest.Location, clipRectangle.Size))));
 
                         args.Stream.EndGroup();
                     }
@@ -477,6 +488,9 @@ namespace JalveVex.Framework.Model.Viewing
       {
         Manager.BeginUpdate();
 
+        try
+        {        
+
         for (int i = 0; i < Document.Pages.Count; i++)
         {
           if (Document.Pages[i] == page)
@@ -493,9 +507,6 @@ namespace JalveVex.Framework.Model.Viewing
 
         JalveVex.Framework.Drawing.Vector newOrigin = Origin;
         
-
-        try
-        {        
 
         JalveVex.Framework.Drawing.VectorRectangle visibleBounds = new JalveVex.Framework.Drawing.VectorRectangle(0, 0, Manager.ClientSize.Width, Manager.ClientSize.Height);
 

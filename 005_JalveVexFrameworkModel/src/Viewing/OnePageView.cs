@@ -179,12 +179,14 @@ namespace JalveVex.Framework.Model.Viewing
         }
 
         /// <summary>
-        /// Converts a screen point to the element's local coordinates. The point is unscaled first,
-        /// then each transforming ancestor is applied from the element up to the page.
+        /// Converts a screen point to the element's local coordinates. The origin is removed and the
+        /// point unscaled first, then each transforming ancestor is undone from the page down to
+        /// the element.
         /// </summary>
         public override JalveVex.Framework.Drawing.Vector ToElement(IElement element, JalveVex.Framework.Drawing.Vector point)
         {
-            JalveVex.Framework.Drawing.Vector newPoint = ScaleFromScreen(point);
+            JalveVex.Framework.Drawing.Vector newPoint = ScaleFromScreen(point - Origin);
+            System.Collections.ArrayList transforms = new System.Collections.ArrayList();
 
             IElement current = element;
             IElement last = element;
@@ -192,7 +194,7 @@ namespace JalveVex.Framework.Model.Viewing
             {
                 if (current is ITransformElement)
                 {
-                    newPoint = (current as ITransformElement).TransformToElement(newPoint);
+                    transforms.Insert(0, current);
                 }
                 last = current;
                 current = current.Parent;
@@ -204,9 +206,10 @@ namespace JalveVex.Framework.Model.Viewing
             {
                 throw new ArgumentException("Unknown element");
             }
-            // The origin is subtracted after unscaling, in document units, because it is stored in
-            // screen pixels.
-            newPoint -= ScaleFromScreen(Origin);
+            foreach (ITransformElement te in transforms)
+            {
+                newPoint = te.TransformToElement(newPoint);
+            }
 
             return newPoint;
         }
@@ -357,9 +360,10 @@ namespace JalveVex.Framework.Model.Viewing
                         VisibleAreaSize), ((double)DocumentDPI)/((double)ScreenDPI), Zoom.Scale);
                 }
 
-                (Document.Pages[PageNumber] as IPage).Paint(
-                    new PaintArguments(args.Stream, 
-                        new VectorRectangle(args.ClipRectangle.Location-Origin, args.ClipRectangle.Size)));
+                if (PageNumber != -1)
+                    (Document.Pages[PageNumber] as IPage).Paint(
+                        new PaintArguments(args.Stream, 
+                            ScaleFromScreen(new VectorRectangle(args.ClipRectangle.Location-Origin, args.ClipRectangle.Size))));
 
                 args.Stream.EndGroup();
 

@@ -573,7 +573,7 @@ namespace JalveVex.Framework.Model.Viewing
 			}
 
 			ocp.Y += gaps;
-			ocp = (this.origin - rect.Location)/factor + Manager.ClientSize/2- rect.Size/2/factor;
+			ocp = (ocp - rect.Location)/factor + Manager.ClientSize/2- rect.Size/2/factor;
 			ocp.Y -= gaps;
 
 			// Zoom is set before Origin, because Origin is normalised against the current zoom.

@@ -100,7 +100,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 						// Counting restarts at 0, so the origin tick is drawn again. The loop then
 						// walks up with negative labels until it reaches the top edge.
 						while(ToScreen((ViewLocation - currentPordinate * step * MeasureUnits.K * Zoom.Scale)) > 0) {
-							int dY = (int)(ToScreen((ViewLocation - currentPordinate * step * MeasureUnits.K * Zoom.Scale))) + Location.X;;
+							int dY = (int)(ToScreen((ViewLocation - currentPordinate * step * MeasureUnits.K * Zoom.Scale)));
 							if(dY >= 0) { 
 								e.Graphics.DrawLine(pen, Size.Width - 2, dY, Size.Width - 12, dY); 
 								float dH = e.Graphics.MeasureString((-currentPordinate * step).ToString(), font).Height / 2;

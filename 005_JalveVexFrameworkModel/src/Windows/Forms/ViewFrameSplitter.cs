@@ -67,7 +67,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 		/// </summary>
 		protected void Draw(PaintEventArgs e) {
 			using(Brush brush = new SolidBrush(SystemColors.Control)) {
-				e.Graphics.FillRectangle(brush, Bounds);
+				e.Graphics.FillRectangle(brush, ClientRectangle);
 			}
 
 			if(ButtonWidth > 0) {
@@ -116,6 +116,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 			else {
 				Cursor = Cursors.Default;
 			}
+			base.OnMouseMove(e);
 		}
 	}
 }

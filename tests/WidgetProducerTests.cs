@@ -1,12 +1,15 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
+using System.Web.UI;
 using System.Xml;
 using JalveVex.Framework.Serialization;
 using JalveVex.Instrumentation.Model;
+using JalveVex.Instrumentation.Web;
 using Xunit;
 
 namespace JalveVex.Tests
@@ -53,6 +56,26 @@ namespace JalveVex.Tests
 			HttpRuntime.ProcessRequest(request);
 			request.Ended.WaitOne(60000);
 			contentType = request.ContentType;
+			return request.Body.ToArray();
+		}
+
+		// A page that holds a producer with no instrument set.
+		public byte[] GetEmpty(string query, out string contentType)
+		{
+			Request request = new Request("Default.aspx", query);
+			HttpContext context = new HttpContext(request);
+			Page page = new Page();
+			page.Controls.Add(new WidgetProducer());
+			try
+			{
+				page.ProcessRequest(context);
+			}
+			catch (ThreadAbortException)
+			{
+				Thread.ResetAbort();
+			}
+			context.Response.Flush();
+			contentType = context.Response.ContentType;
 			return request.Body.ToArray();
 		}
 	}
@@ -121,6 +144,22 @@ namespace JalveVex.Tests
 			document.Load(new MemoryStream(xml));
 			Instrument instrument = (Instrument)XSerializationManager.Read(new StringReader(document.OuterXml));
 			Assert.Equal(70, ((Slider)instrument.GetByName("Slider")).Value);
+
+			// a producer with no instrument set answers with an empty one
+			host.GetEmpty("format=svg", out contentType);
+			Assert.StartsWith("image/svg+xml", contentType);
+		}
+
+		[Fact]
+		public void RenderedProducerCarriesItsImageInThePage()
+		{
+			WidgetProducer producer = new WidgetProducer();
+			producer.InstrumentData = "";
+			StringWriter html = new StringWriter();
+			producer.RenderControl(new HtmlTextWriter(html));
+			string src = Regex.Match(html.ToString(), "src=\"data:image/jpeg;base64,([^\"]+)\"").Groups[1].Value;
+			using (Bitmap image = new Bitmap(new MemoryStream(Convert.FromBase64String(src))))
+				Assert.True(image.Width > 0);
 		}
 	}
 }

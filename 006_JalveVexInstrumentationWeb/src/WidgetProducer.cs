@@ -97,7 +97,7 @@ namespace JalveVex.Instrumentation.Web
 
         private void SaveInstrumentImage(Stream stream, string format, byte quality)
         {
-            System.Drawing.Image image = instrument.CreateImage(96);
+            System.Drawing.Image image = Instrument.CreateImage(96);
             if (license.IsTrial)
             {
                 using (Graphics g = Graphics.FromImage(image))
@@ -134,7 +134,7 @@ namespace JalveVex.Instrumentation.Web
                     break;
 
             }
-
+            image.Dispose();
         }
 
         /// <summary>
@@ -159,12 +159,12 @@ namespace JalveVex.Instrumentation.Web
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
-            string tmp = System.IO.Path.GetTempFileName();
-            using (FileStream fs = new FileStream(tmp, FileMode.Create))
+            // The image goes inside the page itself, so the browser needs no file of the server.
+            using (MemoryStream image = new MemoryStream())
             {
-                SaveInstrumentImage(fs, "jpeg", 75);
+                SaveInstrumentImage(image, "jpeg", 75);
+                writer.AddAttribute(HtmlTextWriterAttribute.Src, "data:image/jpeg;base64," + Convert.ToBase64String(image.ToArray()));
             }
-            writer.AddAttribute(HtmlTextWriterAttribute.Src, tmp);
             writer.RenderBeginTag(HtmlTextWriterTag.Img);
             writer.RenderEndTag();
         }
@@ -212,7 +212,9 @@ namespace JalveVex.Instrumentation.Web
                             format = parameterValue.ToLower();
                             break;
                         case "quality":
-                            quality = Byte.Parse(parameterValue);
+                            byte parsed;
+                            if (Byte.TryParse(parameterValue, out parsed))
+                                quality = parsed;
                             break;
                     }
                 }
@@ -234,13 +236,13 @@ namespace JalveVex.Instrumentation.Web
                 }
                 else if (format == "svg")
                 {
-                    instrument.SaveAsImage(target, PictureFormat.Svg);
+                    Instrument.SaveAsImage(target, PictureFormat.Svg);
 
                     this.Page.Response.ContentType = "image/svg+xml";
                 }
                 else if (format == "flash")
                 {
-                    instrument.SaveAsImage(target, PictureFormat.Swf);
+                    Instrument.SaveAsImage(target, PictureFormat.Swf);
 
                     this.Page.Response.ContentType = "application/x-shockwave-flash";
                 }

@@ -16,14 +16,15 @@ namespace JalveVex.Tests
 			ProcessStartInfo psi = new ProcessStartInfo("mono", "RegComponents.exe \"" + string.Join("\" \"", args) + "\"");
 			psi.WorkingDirectory = AppContext.BaseDirectory;
 			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
 			psi.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
 			using (Process p = Process.Start(psi))
 			{
-				string err = p.StandardError.ReadToEnd();
+				string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
 				p.WaitForExit();
-				return err;
+				return output;
 			}
 		}
 
@@ -57,8 +58,11 @@ namespace JalveVex.Tests
 			Run("i", windows, dlls, dir, dir, "1", "1", "1");
 			Assert.Equal(3, Assemblies(config).Length);
 
-			Run("u", windows, dlls, dir, dir);
+			// uninstall removes the web folder's virtual directory rather than making it again
+			string output = Run("u", windows, dlls, dir, dir);
 			Assert.Equal(new[] { "System" }, Assemblies(config));
+			Assert.Contains("rmwebdir", output);
+			Assert.DoesNotContain("mkwebdir", output);
 
 			string before = File.ReadAllText(config);
 			string err = Run("i", windows, dlls);

@@ -67,7 +67,7 @@ namespace RegComponents
 				{
 				WriteToMachineConfig(true);
 				InstallToVS(true);
-				WebExamplesInstall();
+				WebExamplesUninstall();
 				}
 			catch(Exception e)
 				{
@@ -120,6 +120,23 @@ namespace RegComponents
 		psi.WindowStyle=ProcessWindowStyle.Hidden;
 		psi.WorkingDirectory=execdir;
 		Process.Start(psi);
+				}
+			catch(Exception e)
+				{
+				writeLog(e, "");
+				}
+			}
+
+		//removes the virtual directory that WebExamplesInstall makes, with the same arguments
+		private static void WebExamplesUninstall()
+			{
+			try
+				{
+				ProcessStartInfo psi=new ProcessStartInfo("rmwebdir.vbs", "-c localhost -w 1 -v \""+Parameters["webfolders"]+"\"");
+				psi.ErrorDialog=false;
+				psi.WindowStyle=ProcessWindowStyle.Hidden;
+				psi.WorkingDirectory=Parameters["execfolder"];
+				Process.Start(psi);
 				}
 			catch(Exception e)
 				{
@@ -187,9 +204,10 @@ namespace RegComponents
 		
 		private static void AddAssembly(XmlElement node, string assemblyName, bool remove)
 			{
-			// remove
-			foreach(XmlNode n1 in node.ChildNodes)
+			// remove, from the last child back, so a removed child does not end the walk
+			for(int i=node.ChildNodes.Count-1; i>=0; i--)
 				{
+				XmlNode n1=node.ChildNodes[i];
 				try
 					{
 					XmlElement n=n1 as XmlElement;

@@ -1,0 +1,1 @@
+mkwebdir.vbs

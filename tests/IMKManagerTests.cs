@@ -92,6 +92,31 @@ namespace JalveVex.Tests
 			Assert.True(File.Exists(Path.Combine(dir, "Three.imk")));
 		}
 
+		[Fact]
+		public void UnreadableImkIsReportedAndPreviewsEmpty()
+		{
+			File.WriteAllText(Path.Combine(dir, "Bad.imk"), "not an instrument");
+			form.Path = dir + Path.DirectorySeparatorChar;
+			Select("Two");
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += (sender, args) =>
+			{
+				foreach (Form open in Application.OpenForms)
+					if (open.Text == typeof(System.Xml.XmlException).ToString())
+					{
+						timer.Stop();
+						open.Close();
+						break;
+					}
+			};
+			timer.Start();
+			Select("Bad");
+			Assert.Same(Instrument.EmptyInstrument, Field<Widget>("widget1").Instrument);
+			foreach (IndicatorWidget control in Field<ArrayList>("widgets"))
+				Assert.False(control.Visible);
+		}
+
 		// Runs Run Designer, and in its dialog adds a label and ends with the result.
 		void RunDesigner(DialogResult result)
 		{

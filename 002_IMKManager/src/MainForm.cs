@@ -474,6 +474,7 @@ namespace IMKManager
 				if (!Directory.Exists(templatesPath))
 				{
 					templatesPath = string.Empty;
+					settingsKey.Close();
 					settingsKey = null;
 				}
 			}
@@ -490,6 +491,8 @@ namespace IMKManager
 					}
 				}
 			}
+			if (settingsKey!=null)
+				settingsKey.Close();
 			// Empty when the user declines or cancels the folder dialog.
 			return templatesPath;
 		}
@@ -562,6 +565,8 @@ namespace IMKManager
 		{
 			w.SliderName = "";
 			w.Visible = false;
+			if (w.Tag!=null)
+				((JalveVex.Instrumentation.Model.Slider)w.Tag).ValueChanged-=new JalveVex.Framework.Model.PropertyEventHandler(slider_ValueChanged);
 			// Clearing Tag keeps slider_ValueChanged from matching a detached widget to its former
 			// slider.
 			w.Tag = null;
@@ -848,9 +853,18 @@ namespace IMKManager
 			if ((bool)e.Node.Tag)
 			{
 				string fileName = GetFileName(e.Node);
-				widget1.Instrument = (JalveVex.Instrumentation.Model.Instrument)XSerializationManager.Read(fileName);
-				widget1.Tag = fileName;
-				currFilePath = fileName;
+				// A file that cannot be read is shown like in the constructor, and previews empty.
+				try
+				{
+					widget1.Instrument = (JalveVex.Instrumentation.Model.Instrument)XSerializationManager.Read(fileName);
+					widget1.Tag = fileName;
+					currFilePath = fileName;
+				}
+				catch(Exception ex)
+				{
+					MessageBox.Show(ex.Message, ex.GetType().ToString());
+					widget1.Instrument = emptyInstrument;
+				}
 			}
 			else
 				widget1.Instrument = emptyInstrument;

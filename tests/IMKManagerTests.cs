@@ -98,45 +98,48 @@ namespace JalveVex.Tests
 			File.WriteAllText(Path.Combine(dir, "Bad.imk"), "not an instrument");
 			form.Path = dir + Path.DirectorySeparatorChar;
 			Select("Two");
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += (sender, args) =>
+			WhenOpen(open =>
 			{
-				foreach (Form open in Application.OpenForms)
-					if (open.Text == typeof(System.Xml.XmlException).ToString())
-					{
-						timer.Stop();
-						open.Close();
-						break;
-					}
-			};
-			timer.Start();
+				if (open.Text != typeof(System.Xml.XmlException).ToString())
+					return false;
+				open.Close();
+				return true;
+			});
 			Select("Bad");
 			Assert.Same(Instrument.EmptyInstrument, Field<Widget>("widget1").Instrument);
 			foreach (IndicatorWidget control in Field<ArrayList>("widgets"))
 				Assert.False(control.Visible);
 		}
 
-		// Runs Run Designer, and in its dialog adds a label and ends with the result.
-		void RunDesigner(DialogResult result)
+		// Hands each open form to handle, from a timer, until handle takes one.
+		static void WhenOpen(Func<Form, bool> handle)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 50;
 			timer.Tick += (sender, args) =>
 			{
 				foreach (Form open in Application.OpenForms)
-				{
-					DesignerForm designer = open as DesignerForm;
-					if (designer != null)
+					if (handle(open))
 					{
 						timer.Stop();
-						designer.AddElement(typeof(JalveVex.Instrumentation.Model.Label));
-						designer.DialogResult = result;
 						break;
 					}
-				}
 			};
 			timer.Start();
+		}
+
+		// Runs Run Designer, and in its dialog adds a label and ends with the result.
+		void RunDesigner(DialogResult result)
+		{
+			WhenOpen(open =>
+			{
+				DesignerForm designer = open as DesignerForm;
+				if (designer == null)
+					return false;
+				designer.AddElement(typeof(JalveVex.Instrumentation.Model.Label));
+				designer.DialogResult = result;
+				return true;
+			});
 			Call(form, "designerButton_Click", null, EventArgs.Empty);
 		}
 

@@ -269,7 +269,7 @@ namespace JalveVex.Framework.Model.Viewing
 						m.Scale((float)this.Zoom.Scale, (float)this.Zoom.Scale);
 						args.Stream.BeginGroup();
 
-						IElement elem = CurrentElement as IElement;
+						IElement elem = CurrentElement;
 						VectorRectangle cbb = elem.GetBoundedBox();
 						Vector loc = ToView(elem, cbb.Location);
 						Vector end = ToView(elem, cbb.Location + cbb.Size);
@@ -372,7 +372,7 @@ namespace JalveVex.Framework.Model.Viewing
 							// The element's own bounding box is offset by the page position;
 							// transforms of its parents are not applied.
 							VectorRectangle bbx = ScaleToScreen(element.GetBoundedBox());
-							bbx.Location += (Vector)placeRect.Location;
+							bbx.Location += placeRect.Location;
 							if (bbx.Bottom > visible.Bottom)
 								newOrigin.Y -= bbx.Bottom - visible.Bottom;
 							else if (bbx.Top < visible.Top)

@@ -54,7 +54,7 @@ namespace JalveVex.Framework.Model.Viewing
 			{
 				// Matches are keyed by their view-space Y, then by the order they were found, so the
 				// list is ordered top to bottom and two matches may share a top coordinate.
-				to.Add(Tuple.Create(ToView(el as IElement, el.GetBoundedBox().Location).Y, to.Count), el);
+				to.Add(Tuple.Create(ToView(el, el.GetBoundedBox().Location).Y, to.Count), el);
 			}
 		}
 		protected void FindText(FindTextArgument args, ICompositeElement composite, ArrayList elements)
@@ -118,7 +118,7 @@ namespace JalveVex.Framework.Model.Viewing
 						CopyElements(elements, currentPageElements);
 						currentElementPage = i;
 						currentElement = currentPageElements.GetByIndex(0) as IDocumentElement;
-						EnsureVisible(currentElement as IElement);
+						EnsureVisible(currentElement);
 						// All paths through this method pair BeginUpdate with EndUpdate.
 						Manager.Invalidate();
 						Manager.EndUpdate();
@@ -142,7 +142,7 @@ namespace JalveVex.Framework.Model.Viewing
 						CopyElements(elements, currentPageElements);
 						currentElementPage = i;
 						currentElement = currentPageElements.GetByIndex(currentPageElements.Count-1) as IDocumentElement;
-						EnsureVisible(currentElement as IElement);
+						EnsureVisible(currentElement);
 						Manager.Invalidate();
 						Manager.EndUpdate();
 						return currentElement;
@@ -177,7 +177,7 @@ namespace JalveVex.Framework.Model.Viewing
 			{
 				currentElement = currentPageElements.GetByIndex(index) as IDocumentElement;
 				Manager.BeginUpdate();
-				EnsureVisible(currentElement as IElement);
+				EnsureVisible(currentElement);
 				Manager.Invalidate();
 				Manager.EndUpdate();
 				return currentElement;
@@ -202,7 +202,7 @@ namespace JalveVex.Framework.Model.Viewing
 							currentElementPage = i;
 							currentElement = currentPageElements.GetByIndex(0) as IDocumentElement;
 							Manager.BeginUpdate();
-							EnsureVisible(currentElement as IElement);
+							EnsureVisible(currentElement);
 							Manager.Invalidate();
 							Manager.EndUpdate();
 							return currentElement;
@@ -227,7 +227,7 @@ namespace JalveVex.Framework.Model.Viewing
 							currentElementPage = i;
 							currentElement = currentPageElements.GetByIndex(currentPageElements.Count-1) as IDocumentElement;
 							Manager.BeginUpdate();
-							EnsureVisible(currentElement as IElement);
+							EnsureVisible(currentElement);
 							Manager.Invalidate();
 							Manager.EndUpdate();
 							return currentElement;

@@ -67,7 +67,7 @@ namespace JalveVex.Framework.Model.Viewing
 				if (element.Hyperlink.Length>1)
                     bookmark = Manager.View.FindBookmark(element.Hyperlink);
                 if (bookmark != null)
-                    Manager.View.EnsureVisible(bookmark as IElement);
+                    Manager.View.EnsureVisible(bookmark);
                 else
                 {
 				    try

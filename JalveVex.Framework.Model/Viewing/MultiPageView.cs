@@ -449,7 +449,7 @@ namespace JalveVex.Framework.Model.Viewing
 
                         args.Stream.FillRectangle(Color.White,
                             new VectorRectangle(0, 0, page.PageSize.Width, page.PageSize.Height));
-                        args.Stream.DrawRectangle(new SimpleStroke(LineStyle.Solid, Color.Black, ScaleFromScreen(1 * ((double)DocumentDPI) / ((double)ScreenDPI))),
+                        args.Stream.DrawRectangle(new SimpleStroke(LineStyle.Solid, Color.Black, ScaleFromScreen(1 * DocumentDPI / ScreenDPI)),
                             new VectorRectangle(0, 0, page.PageSize.Width, page.PageSize.Height));
                         page.Paint(new PaintArguments( args.Stream,
                             ScaleFromScreen(new VectorRectangle(clipRectangle.Location - dest.Location, clipRectangle.Size))));

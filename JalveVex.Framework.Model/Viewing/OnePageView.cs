@@ -348,7 +348,7 @@ namespace JalveVex.Framework.Model.Viewing
                 new VectorRectangle(new JalveVex.Framework.Drawing.Vector(0, 0), VisibleAreaSize));
 
                 //draw page border
-                args.Stream.DrawRectangle(new SimpleStroke(LineStyle.Solid, Color.Black, ScaleFromScreen(1*((double)DocumentDPI) / ((double)ScreenDPI))),
+                args.Stream.DrawRectangle(new SimpleStroke(LineStyle.Solid, Color.Black, ScaleFromScreen(1*DocumentDPI / ScreenDPI)),
                     new VectorRectangle(new JalveVex.Framework.Drawing.Vector(0, 0), VisibleAreaSize));
 
                 IGridService gs = (IGridService)Manager.GetService(typeof(IGridService));
@@ -357,7 +357,7 @@ namespace JalveVex.Framework.Model.Viewing
                 {
                     gs.Paint(args.Stream, new VectorRectangle(
                         new JalveVex.Framework.Drawing.Vector(0,0), 
-                        VisibleAreaSize), ((double)DocumentDPI)/((double)ScreenDPI), Zoom.Scale);
+                        VisibleAreaSize), DocumentDPI/ScreenDPI, Zoom.Scale);
                 }
 
                 if (PageNumber != -1)
@@ -377,7 +377,7 @@ namespace JalveVex.Framework.Model.Viewing
                     changeMatrix.Scale((float)Zoom.Scale, (float)Zoom.Scale);
                     args.Stream.BeginGroup();
 
-                    IElement elem = CurrentElement as IElement;                    
+                    IElement elem = CurrentElement;                    
                     VectorRectangle bound =  elem.GetBoundedBox();
 
                     JalveVex.Framework.Drawing.Vector currEl = ToView(elem, bound.Location);
@@ -415,7 +415,7 @@ namespace JalveVex.Framework.Model.Viewing
                 {
                     current = current.Parent;
                 }
-                if ((object)current == (object)Document.Pages[PageNumber])
+                if (current == Document.Pages[PageNumber])
                 {
                     return true;
                 }

@@ -232,7 +232,7 @@ namespace JalveVex.Framework.Model.Viewing
 				// Ratio by which the value exceeds the signed 32-bit range, rounded up to a whole
 				// divisor. For example 5,000,000,000 gives about 2.33, so the divisor is 3 and the
 				// scaled value fits in Int32.
-				double e = val/(double)Int32.MaxValue;
+				double e = val/Int32.MaxValue;
 				if (System.Math.Round(e) < e)
 				{
 					return System.Math.Round(e)+1.0;
@@ -563,7 +563,7 @@ namespace JalveVex.Framework.Model.Viewing
 			Vector ocp = Origin;
 
 			//assume uniform scale
-			double factor = System.Math.Max((double)rect.Width/Manager.ClientSize.Width, (double)rect.Height/Manager.ClientSize.Height);
+			double factor = System.Math.Max(rect.Width/Manager.ClientSize.Width, rect.Height/Manager.ClientSize.Height);
 			
 			//check max
 			if (Zoom.Scale/factor > maxZoom)

@@ -152,7 +152,7 @@ namespace JalveVex.Instrumentation.Web
             return null;
         }
 
-        private bool DM
+        private bool InDesignMode
         {
             get { return (Site != null && Site.DesignMode); }
         }
@@ -172,7 +172,7 @@ namespace JalveVex.Instrumentation.Web
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            if (!DM)
+            if (!InDesignMode)
             {
                 this.Page.Init += new EventHandler(Page_Init);
             }

@@ -49,8 +49,7 @@ namespace RegComponents
 				{
 				// An empty installtogac argument makes the install pass remove entries instead of
 				// adding them.
-				bool a1 = Parameters["installtogac"]=="";
-				WriteToMachineConfig(a1);
+				WriteToMachineConfig(Parameters["installtogac"]=="");
 				InstallToVS(Parameters["installtovs"]=="");
 
 				WebExamplesInstall();

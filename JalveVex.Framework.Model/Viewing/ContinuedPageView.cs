@@ -305,24 +305,24 @@ namespace JalveVex.Framework.Model.Viewing
 		protected override Vector ReCalculateOrigin(Vector value)
 		{
 			Vector result = value;
-            Vector svzs = ScaleToScreen(wSize);
-			double w = pageGap * (Document.Pages.Count - 1);
+            Vector screenSize = ScaleToScreen(wSize);
+			double gaps = pageGap * (Document.Pages.Count - 1);
 			// A document narrower than the window is centred; otherwise the origin is kept within
 			// minMargin of both edges.
-			if (svzs.Width + minMargin*2 <= Manager.ClientSize.Width)
-				result.X = (Manager.ClientSize.Width - svzs.Width)/2;
+			if (screenSize.Width + minMargin*2 <= Manager.ClientSize.Width)
+				result.X = (Manager.ClientSize.Width - screenSize.Width)/2;
 			else if (result.X > minMargin)
                 result.X = minMargin;
-			else if (Manager.ClientSize.Width - (result.X + svzs.Width) > minMargin)
-				result.X = Manager.ClientSize.Width - (svzs.X + minMargin);
+			else if (Manager.ClientSize.Width - (result.X + screenSize.Width) > minMargin)
+				result.X = Manager.ClientSize.Width - (screenSize.X + minMargin);
 
 			// Same rule vertically, with the total gap height added to the scaled page heights.
-			if (svzs.Height + w + minMargin*2 <= Manager.ClientSize.Height)
-				result.Y = (Manager.ClientSize.Height - svzs.Height - w)/2;
+			if (screenSize.Height + gaps + minMargin*2 <= Manager.ClientSize.Height)
+				result.Y = (Manager.ClientSize.Height - screenSize.Height - gaps)/2;
             else if (result.Y > minMargin)
                 result.Y = minMargin;
-            else if (Manager.ClientSize.Height - (result.Y + svzs.Height + w) > minMargin)
-                result.Y = Manager.ClientSize.Height - (svzs.Y + w + minMargin);
+            else if (Manager.ClientSize.Height - (result.Y + screenSize.Height + gaps) > minMargin)
+                result.Y = Manager.ClientSize.Height - (screenSize.Y + gaps + minMargin);
 
 			return result;
 		}

@@ -189,10 +189,10 @@ namespace JalveVex.Framework.Model.Viewing
         else
             if (pageNumber >= FirstVisiblePage && pageNumber < FirstVisiblePage + VerticalPageCount * HorizontalPageCount)
             {
-                JalveVex.Framework.Drawing.VectorRectangle ptr = GetPageBounds(pageNumber);
+                JalveVex.Framework.Drawing.VectorRectangle pageBounds = GetPageBounds(pageNumber);
                 JalveVex.Framework.Drawing.VectorRectangle bounds = new JalveVex.Framework.Drawing.VectorRectangle(new JalveVex.Framework.Drawing.Vector(0, 0), Manager.ClientSize);
 
-                if ((ptr & bounds) == JalveVex.Framework.Drawing.VectorRectangle.Empty)
+                if ((pageBounds & bounds) == JalveVex.Framework.Drawing.VectorRectangle.Empty)
                 {
                     // The search runs over all offsets with no early exit, so a later offset can
                     // shift the result again.

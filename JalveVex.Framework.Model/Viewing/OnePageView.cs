@@ -76,7 +76,7 @@ namespace JalveVex.Framework.Model.Viewing
 				{
 					if(value >= 0 && value < Document.Pages.Count)
 					{
-						JalveVex.Framework.Drawing.Vector oldLocation = JalveVex.Framework.Drawing.Vector.Empty;
+						JalveVex.Framework.Drawing.Vector newOrigin = JalveVex.Framework.Drawing.Vector.Empty;
 
 						JalveVex.Framework.Drawing.Vector newSize = ScaleToScreen((Document.Pages[value] as IPage).PageSize);
 
@@ -85,21 +85,21 @@ namespace JalveVex.Framework.Model.Viewing
 						// of the previous page.
 						if(value > pageNumber)
 						{
-							oldLocation = new JalveVex.Framework.Drawing.Vector(Origin.X, minMargin);
+							newOrigin = new JalveVex.Framework.Drawing.Vector(Origin.X, minMargin);
 						}
 						else
 						{
 							// newSize is the new page already scaled to screen. For example, with
 							// a client height of 800, a page 1000 high and a margin of 10, Y is
 							// 800 - 1000 - 10 = -210.
-							oldLocation = new JalveVex.Framework.Drawing.Vector(Origin.X, Manager.ClientSize.Height - newSize.Height - minMargin);
+							newOrigin = new JalveVex.Framework.Drawing.Vector(Origin.X, Manager.ClientSize.Height - newSize.Height - minMargin);
 						}
 
 						// The index is set before Origin and zoom are assigned, so any clamping
 						// they do uses the new page's size.
 						pageNumber = value;
 
-						Origin = oldLocation;
+						Origin = newOrigin;
 					
 						// Fit-to-width and whole-page zoom depend on the page size, so they are
 						// recomputed for the new page.
@@ -380,11 +380,11 @@ namespace JalveVex.Framework.Model.Viewing
                     IElement elem = CurrentElement;                    
                     VectorRectangle bound =  elem.GetBoundedBox();
 
-                    JalveVex.Framework.Drawing.Vector currEl = ToView(elem, bound.Location);
-                    JalveVex.Framework.Drawing.Vector currEl1 = ToView(elem, bound.Location + bound.Size);
+                    JalveVex.Framework.Drawing.Vector loc = ToView(elem, bound.Location);
+                    JalveVex.Framework.Drawing.Vector end = ToView(elem, bound.Location + bound.Size);
 
                     Stroke highlight = new SimpleStroke(LineStyle.Dash, Color.Red, 10);
-                    args.Stream.DrawRectangle(highlight, new VectorRectangle(currEl, currEl1-currEl));
+                    args.Stream.DrawRectangle(highlight, new VectorRectangle(loc, end-loc));
                     args.Stream.EndGroup();
                 }
 

@@ -156,9 +156,9 @@ namespace JalveVex.Framework.Model.Viewing
 		{
 			VectorRectangle bounds = element.GetBoundedBox();
 
-			Vector br = ToView(element, bounds.TopLeft);
+			Vector tl = ToView(element, bounds.TopLeft);
 
-			return new VectorRectangle(br, ToView(element, bounds.BottomRight) - br);
+			return new VectorRectangle(tl, ToView(element, bounds.BottomRight) - tl);
 		}
 
 		private bool Compare(VectorRectangle vr1, VectorRectangle vr2, double accuracy)
@@ -299,13 +299,13 @@ namespace JalveVex.Framework.Model.Viewing
 				if (HScrollBarActive) 
 				{
                     // Extent used to map the origin offset onto the 0..HScrollBarMaximum range.
-                    double extHeight = VisibleAreaSizeToScreen.Width + 2 * minMargin - Manager.ClientSize.Width;
+                    double extWidth = VisibleAreaSizeToScreen.Width + 2 * minMargin - Manager.ClientSize.Width;
 					Vector o = Origin;
 					o += LocationToScreen;
 					o.X -= minMargin;
 					// The origin is negative when scrolled right, so it is negated. With a divisor
 					// of 1 this gives the pixel offset past the left margin.
-					return (-o.X)*HScrollBarMaximum/extHeight;
+					return (-o.X)*HScrollBarMaximum/extWidth;
 				}
 				else 
 				{
@@ -326,11 +326,11 @@ namespace JalveVex.Framework.Model.Viewing
                     {
                         value = HScrollBarMaximum;
                     }
-                    double extHeight = VisibleAreaSizeToScreen.Width + 2 * minMargin - Manager.ClientSize.Width;
+                    double extWidth = VisibleAreaSizeToScreen.Width + 2 * minMargin - Manager.ClientSize.Width;
                     // Inverse of the getter: the scaled position is multiplied back by the divisor
                     // to get the pixel origin. Y is kept unchanged.
                     Origin = new Vector(
-                        minMargin - value*this.GetDevisor(extHeight) - this.LocationToScreen.X,
+                        minMargin - value*this.GetDevisor(extWidth) - this.LocationToScreen.X,
                         Origin.Y);
 				}
 			}

@@ -351,13 +351,13 @@ namespace IMKManager
 			NumericLabels labels = new NumericLabels();
 			Ticks ticks = new Ticks();
 			JalveVex.Instrumentation.Model.Slider slider = new JalveVex.Instrumentation.Model.Slider();
-			Needle inacticeZone = new Needle();
+			Needle inactiveZone = new Needle();
 			Needle activeZone = new Needle();
 			Needle externalPointer = new Needle();
 			Needle internalPointer = new Needle();
 			JalveVex.Instrumentation.Model.Label label = new JalveVex.Instrumentation.Model.Label();
 
-			slider.Elements.AddRange(new JalveVex.Instrumentation.Model.Element[] {inacticeZone, activeZone, externalPointer, internalPointer});
+			slider.Elements.AddRange(new JalveVex.Instrumentation.Model.Element[] {inactiveZone, activeZone, externalPointer, internalPointer});
 			scale.Elements.AddRange(new JalveVex.Instrumentation.Model.Element[] {labels, ticks, slider});
 			guide.Elements.Add(scale);
 			instrument.Elements.AddRange(new JalveVex.Instrumentation.Model.Element[] {frame, guide, label});
@@ -412,13 +412,13 @@ namespace IMKManager
 			ticks.SubLength = ConvertToInternal(3);
 			ticks.SubTicksPosition = JalveVex.Instrumentation.Model.SubTicksPosition.Internal;
 
-			inacticeZone.Name = "InactiveZone";
-			inacticeZone.StartWidth = ConvertToInternal(4);
-			inacticeZone.EndWidth = ConvertToInternal(4);
-			inacticeZone.Style = "InactiveStyle";
-			inacticeZone.Active = false;
-			inacticeZone.Expressions.Add(new ExpressionBinding("EndPoint", "r(Maximum, 0)"));
-			inacticeZone.Expressions.Add(new ExpressionBinding("StartPoint", "Center"));
+			inactiveZone.Name = "InactiveZone";
+			inactiveZone.StartWidth = ConvertToInternal(4);
+			inactiveZone.EndWidth = ConvertToInternal(4);
+			inactiveZone.Style = "InactiveStyle";
+			inactiveZone.Active = false;
+			inactiveZone.Expressions.Add(new ExpressionBinding("EndPoint", "r(Maximum, 0)"));
+			inactiveZone.Expressions.Add(new ExpressionBinding("StartPoint", "Center"));
 
 			activeZone.Name = "ActiveZone";
 			activeZone.StartWidth = ConvertToInternal(4);
@@ -554,14 +554,14 @@ namespace IMKManager
 
 
 
-		private void DettachSliders()
+		private void DetachSliders()
 		{
 			foreach(JalveVex.Instrumentation.Windows.Forms.IndicatorWidget w in widgets)
-				DettachSlider(w);
+				DetachSlider(w);
 			System.GC.Collect();
 		}
 
-		private void DettachSlider(JalveVex.Instrumentation.Windows.Forms.IndicatorWidget w)
+		private void DetachSlider(JalveVex.Instrumentation.Windows.Forms.IndicatorWidget w)
 		{
 			w.SliderName = "";
 			w.Visible = false;
@@ -592,7 +592,7 @@ namespace IMKManager
 
 		/// <summary>
 		/// Widgets are pooled: only the shortfall between slider names and existing widgets is
-		/// created, and surplus widgets stay hidden after DettachSliders. Widget i drives the i-th
+		/// created, and surplus widgets stay hidden after DetachSliders. Widget i drives the i-th
 		/// name in GetSliderNames order.
 		/// </summary>
 		private void AttachSliders()
@@ -806,21 +806,21 @@ namespace IMKManager
 
 		private void designerButton_Click(object sender, System.EventArgs e)
 		{
-		   JalveVex.Instrumentation.Model.Instrument instument = widget1.Instrument;
-           if (instument == null) 
+		   JalveVex.Instrumentation.Model.Instrument instrument = widget1.Instrument;
+           if (instrument == null) 
 			{
-		      instument = new JalveVex.Instrumentation.Model.Instrument();
-			  instument.Name = "Instrument";
+		      instrument = new JalveVex.Instrumentation.Model.Instrument();
+			  instrument.Name = "Instrument";
 			}
            else 
-			DettachSliders();
+			DetachSliders();
 
 		   using (JalveVex.Instrumentation.Windows.Forms.Design.DesignerForm designer = new JalveVex.Instrumentation.Windows.Forms.Design.DesignerForm())
 		   {
 				// The designer edits a clone, so a cancelled dialog leaves the previewed
 				// instrument unchanged; sliders are detached first and reattached to whichever
 				// instrument is shown afterwards.
-				designer.Instrument = (JalveVex.Instrumentation.Model.Instrument)XSerializationManager.Clone(instument);
+				designer.Instrument = (JalveVex.Instrumentation.Model.Instrument)XSerializationManager.Clone(instrument);
 				if (designer.ShowDialog()==DialogResult.OK)
 				{
 					widget1.Instrument = designer.Instrument;
@@ -849,7 +849,7 @@ namespace IMKManager
 			// Cleared first so it stays empty when a folder is selected; folders preview the
 			// shared empty instrument.
 			currFilePath = string.Empty;
-			DettachSliders();
+			DetachSliders();
 			if ((bool)e.Node.Tag)
 			{
 				string fileName = GetFileName(e.Node);

@@ -291,29 +291,29 @@ namespace JalveVex.Framework.Export
 			VectorRectangle srcRect, GraphicsUnit srcUnit )
 		{
 			//get units coef
-			double coefo = 0;
+			double coef = 0;
 			// Factor that turns the source rectangle into internal units, so it can be clipped
 			// against the destination, which is in internal units.
 			switch ( srcUnit )
 			{
 				case ( GraphicsUnit.Document ):
-					coefo = Unit.InternalUnit.K;
+					coef = Unit.InternalUnit.K;
 					break;
 
 				case ( GraphicsUnit.Pixel ):
-					coefo = Unit.Pixel.K;
+					coef = Unit.Pixel.K;
 					break;
 
 				case ( GraphicsUnit.Inch ):
-					coefo = Unit.Inch.K;
+					coef = Unit.Inch.K;
 					break;
 
 				case ( GraphicsUnit.Millimeter ):
-					coefo = Unit.Millimeter.K;
+					coef = Unit.Millimeter.K;
 					break;
 
 				case ( GraphicsUnit.Point ):
-					coefo = Unit.Point.K;
+					coef = Unit.Point.K;
 					break;
 
 				default:
@@ -322,7 +322,7 @@ namespace JalveVex.Framework.Export
 			}
 
 			//convert source rectangle with current unit
-			srcRect = srcRect * coefo;
+			srcRect = srcRect * coef;
 
 			//cut off nagative values, to avoid flash problem,
 			//with moving object below zero point
@@ -347,10 +347,10 @@ namespace JalveVex.Framework.Export
 			}
 
 			//restore the former unit of source rectangle
-			srcRect = srcRect / coefo;
+			srcRect = srcRect / coef;
 
 			//create a Bitmap with the image size in pixels
-			Vector pixels = srcRect.Size * coefo / Unit.Pixel.K;
+			Vector pixels = srcRect.Size * coef / Unit.Pixel.K;
 			Image imageDraw = new Bitmap( (int)pixels.X, (int)pixels.Y );
 
 			//draw the image in the created bitmap

@@ -458,10 +458,10 @@ namespace JalveVex.Framework.Export
 			FlashVector point = new FlashVector( (long)FlashPath.GetCubicPoint( control1.X, control2.X, anchor.X, t ),
 				(long)FlashPath.GetCubicPoint( control1.Y, control2.Y, anchor.Y, t ) );
 
-			double dericativeX = FlashPath.GetCubicDerivative( control1.X, control2.X, anchor.X, t );
-			double dericativeY = FlashPath.GetCubicDerivative( control1.Y, control2.Y, anchor.Y, t );
+			double derivativeX = FlashPath.GetCubicDerivative( control1.X, control2.X, anchor.X, t );
+			double derivativeY = FlashPath.GetCubicDerivative( control1.Y, control2.Y, anchor.Y, t );
 
-			return new PointTangent( point, dericativeX, dericativeY );
+			return new PointTangent( point, derivativeX, derivativeY );
 		}
 
 		/// <summary>

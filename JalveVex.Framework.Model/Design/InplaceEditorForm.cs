@@ -47,11 +47,11 @@ namespace JalveVex.Framework.Model.Design
 			this.SizeGripStyle = SizeGripStyle.Hide;
 			this.StartPosition = FormStartPosition.Manual;
 			this.Text = "InplaceDesignerForm";
-			this.Activated += new System.EventHandler(this.InplaceDesignerForm_Activated);
+			this.Activated += new System.EventHandler(this.InplaceEditorForm_Activated);
 		}
 		#endregion
 
-		private void InplaceDesignerForm_Activated(object sender, System.EventArgs e)
+		private void InplaceEditorForm_Activated(object sender, System.EventArgs e)
 		{
 			System.Reflection.MethodInfo defWndProc = typeof(Control).GetMethod("DefWndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			// Passing wParam 1 through the owner's DefWndProc keeps its title bar drawn as active

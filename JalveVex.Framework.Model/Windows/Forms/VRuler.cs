@@ -80,35 +80,35 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 						// A tick n lies at ViewLocation + n * step * K * Scale in view units, and
 						// it is labelled n * step.
 						int step = GetStep();
-						int currentPordinate = 0;
+						int currentOrdinate = 0;
 						// Walks down from the page origin until a tick passes the bottom edge,
 						// labelling positive values.
-						while(ToScreen((ViewLocation + currentPordinate * step * MeasureUnits.K * Zoom.Scale)) < Size.Height) {
-							int dY = (int)(ToScreen((ViewLocation + currentPordinate * step * MeasureUnits.K * Zoom.Scale)));
+						while(ToScreen((ViewLocation + currentOrdinate * step * MeasureUnits.K * Zoom.Scale)) < Size.Height) {
+							int dY = (int)(ToScreen((ViewLocation + currentOrdinate * step * MeasureUnits.K * Zoom.Scale)));
 							if(dY >= 0) { 
 								e.Graphics.DrawLine(pen, Size.Width - 2, dY, Size.Width - 12, dY); 
-								float dH = e.Graphics.MeasureString((currentPordinate * step).ToString(), font).Height / 2;
+								float dH = e.Graphics.MeasureString((currentOrdinate * step).ToString(), font).Height / 2;
 								// A label centred on its tick is skipped if it would reach above
 								// the top edge.
 								if(dY - dH >= 0) {
-									e.Graphics.DrawString((currentPordinate * step).ToString(), font, brush, Location.X, dY - dH);
+									e.Graphics.DrawString((currentOrdinate * step).ToString(), font, brush, Location.X, dY - dH);
 								}
 							}
-							currentPordinate++;
+							currentOrdinate++;
 						}
-						currentPordinate = 0;
+						currentOrdinate = 0;
 						// Counting restarts at 0, so the origin tick is drawn again. The loop then
 						// walks up with negative labels until it reaches the top edge.
-						while(ToScreen((ViewLocation - currentPordinate * step * MeasureUnits.K * Zoom.Scale)) > 0) {
-							int dY = (int)(ToScreen((ViewLocation - currentPordinate * step * MeasureUnits.K * Zoom.Scale)));
+						while(ToScreen((ViewLocation - currentOrdinate * step * MeasureUnits.K * Zoom.Scale)) > 0) {
+							int dY = (int)(ToScreen((ViewLocation - currentOrdinate * step * MeasureUnits.K * Zoom.Scale)));
 							if(dY >= 0) { 
 								e.Graphics.DrawLine(pen, Size.Width - 2, dY, Size.Width - 12, dY); 
-								float dH = e.Graphics.MeasureString((-currentPordinate * step).ToString(), font).Height / 2;
+								float dH = e.Graphics.MeasureString((-currentOrdinate * step).ToString(), font).Height / 2;
 								if(dY - dH >= 0) {
-									e.Graphics.DrawString((-currentPordinate * step).ToString(), font, brush, Location.X, dY - dH);
+									e.Graphics.DrawString((-currentOrdinate * step).ToString(), font, brush, Location.X, dY - dH);
 								}
 							}
-							currentPordinate++;
+							currentOrdinate++;
 						}
 					}
 				}

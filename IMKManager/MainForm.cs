@@ -328,11 +328,11 @@ namespace IMKManager
 		}
 
 		/// <summary>
-		/// Scales by 300/96: 4 becomes 12.5, -24 becomes -75.
+		/// Scales by Unit.Pixel.K (300/96): 4 becomes 12.5, -24 becomes -75.
 		/// </summary>
 		private double ConvertToInternal(double value)
 		{
-			return value*300/96;
+			return value*Unit.Pixel.K;
 		}
 
 		/// <summary>

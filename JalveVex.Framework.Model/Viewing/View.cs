@@ -25,7 +25,7 @@ namespace JalveVex.Framework.Model.Viewing
 		protected View(ViewManager manager)
 		{
 			this.manager = manager;
-			documentDPI = 300;
+			documentDPI = Unit.Inch.K;
 			screenDPI = ViewManager.ScreenDPI;
 			zoom = new Zoom(1);
 			minZoom = 0.1;

@@ -58,7 +58,7 @@ namespace JalveVex.Framework.Model.Viewing
 			get
 			{
 				Rectangle r = frame.GetViewRectangle();
-				return new Vector(r.Width, r.Height) * (300 / ScreenDPI);
+				return new Vector(r.Width, r.Height) * (Unit.Inch.K / ScreenDPI);
 			}
 		}
 
@@ -103,7 +103,7 @@ namespace JalveVex.Framework.Model.Viewing
 				return;
 			}
 			Rectangle view = frame.GetViewRectangle();
-			RectangleF r = (RectangleF)(rectangle * (ScreenDPI / 300));
+			RectangleF r = (RectangleF)(rectangle * (ScreenDPI / Unit.Inch.K));
 			r.Offset(view.Location);
 			r.Inflate(1, 1);
 			frame.Invalidate(Rectangle.Intersect(Rectangle.Round(r), view));

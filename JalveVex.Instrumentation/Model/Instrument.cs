@@ -119,7 +119,7 @@ namespace JalveVex.Instrumentation.Model
 		/// </summary>
 		public Bitmap CreateImage(double dpi)
 		{
-			Bitmap image = new Bitmap(Math.Max(1, (int)Math.Round(size.X * dpi / 300)), Math.Max(1, (int)Math.Round(size.Y * dpi / 300)));
+			Bitmap image = new Bitmap(Math.Max(1, (int)Math.Round(size.X * dpi / Unit.Inch.K)), Math.Max(1, (int)Math.Round(size.Y * dpi / Unit.Inch.K)));
 			image.SetResolution((float)dpi, (float)dpi);
 			using (Graphics g = Graphics.FromImage(image))
 			{

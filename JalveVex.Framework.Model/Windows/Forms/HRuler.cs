@@ -24,11 +24,11 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 			// The corner left of Indent stays the control's colour.
 			e.Graphics.SetClip(new Rectangle(Indent, 0, Size.Width - Indent, Size.Height));
 			using(Brush brush = new SolidBrush(Color.LightGray)) {
-				e.Graphics.FillRectangle(brush, (float)ToScreen(ViewLocation), 0, (float)(ViewSize * ScreenDPI / 300), Size.Height);
+				e.Graphics.FillRectangle(brush, (float)ToScreen(ViewLocation), 0, (float)(ViewSize * ScreenDPI / Unit.Inch.K), Size.Height);
 			}
 			using(Brush brush = new SolidBrush(Color.White)) {
 				e.Graphics.FillRectangle(brush, (float)ToScreen(ViewLocation + NearMargin), 0,
-					(float)((ViewSize - NearMargin - FarMargin) * ScreenDPI / 300), Size.Height);
+					(float)((ViewSize - NearMargin - FarMargin) * ScreenDPI / Unit.Inch.K), Size.Height);
 			}
 			using(Pen pen = new Pen(Color.Black)) {
 				using(Font font = new Font(FontFamily.GenericSansSerif, 6)) {

@@ -129,7 +129,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 		/// The ruler pixel of a place in internal units of the view area.
 		/// </summary>
 		public double ToScreen(double value) {
-			return Indent + value * ScreenDPI / 300;
+			return Indent + value * ScreenDPI / Unit.Inch.K;
 		}
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 		/// 40 pixels apart or more.
 		/// </summary>
 		public int GetStep() {
-			double pixels = MeasureUnits.K * Zoom.Scale * ScreenDPI / 300;
+			double pixels = MeasureUnits.K * Zoom.Scale * ScreenDPI / Unit.Inch.K;
 			int[] factors = { 1, 2, 5 };
 			for(int step = 1; step < 100000000; step *= 10) {
 				foreach(int f in factors) {

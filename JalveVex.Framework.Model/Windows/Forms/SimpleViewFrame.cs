@@ -99,7 +99,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 				bitmap.SetResolution((float)ViewManager.ScreenDPI, (float)ViewManager.ScreenDPI);
 				using(Graphics graphics = Graphics.FromImage(bitmap)) {
 					graphics.Clear(BackColor);
-					double k = 300 / ViewManager.ScreenDPI;
+					double k = Unit.Inch.K / ViewManager.ScreenDPI;
 					GraphicStream stream = new GDIPlusStream(graphics);
 					graphics.TranslateTransform((float)((view.X - clip.X) * k), (float)((view.Y - clip.Y) * k));
 					stream.SetSmoothMode(true);
@@ -123,7 +123,7 @@ namespace JalveVex.Framework.Model.Windows.Forms {
 
 		private MouseArguments ToArguments(MouseEventArgs e) {
 			Rectangle view = ViewRectangle;
-			double k = 300 / ViewManager.ScreenDPI;
+			double k = Unit.Inch.K / ViewManager.ScreenDPI;
 			return new MouseArguments((e.X - view.X) * k, (e.Y - view.Y) * k, e.Button, e.Delta);
 		}
 

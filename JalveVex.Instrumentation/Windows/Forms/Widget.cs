@@ -116,7 +116,7 @@ namespace JalveVex.Instrumentation.Windows.Forms
 
 		private void UpdateInstrumentSize()
 		{
-			instrument.Size = new Vector(ClientSize.Width, ClientSize.Height) * (300 / JalveVex.Framework.Model.Viewing.ViewManager.ScreenDPI);
+			instrument.Size = new Vector(ClientSize.Width, ClientSize.Height) * (Unit.Inch.K / JalveVex.Framework.Model.Viewing.ViewManager.ScreenDPI);
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace JalveVex.Instrumentation.Windows.Forms
 
 		private Vector ToInternal(MouseEventArgs e)
 		{
-			return new Vector(e.X, e.Y) * (300 / JalveVex.Framework.Model.Viewing.ViewManager.ScreenDPI);
+			return new Vector(e.X, e.Y) * (Unit.Inch.K / JalveVex.Framework.Model.Viewing.ViewManager.ScreenDPI);
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)

@@ -532,8 +532,7 @@ namespace IMKManager
 
 		private string GetFileName(TreeNode node)
 		{
-			string fileNameComponent = node.Text+".imk";
-			return GetFilePath(node)+fileNameComponent;
+			return GetFilePath(node)+node.Text+".imk";
 		}
 
 		/// <summary>
@@ -604,8 +603,7 @@ namespace IMKManager
                IndicatorWidget w = CreateIndicatorWidget();
 				// Stacks widgets 22 px apart below a 22 px margin; with the 64 px height from
 				// CreateIndicatorWidget, the widget at index 2 sits at y = 2 * 86 + 22 = 194.
-				Point location = new Point(22, (i+widgetCount)*(w.Size.Height+22)+22);
-				w.Location = location;
+				w.Location = new Point(22, (i+widgetCount)*(w.Size.Height+22)+22);
 				widgets.Add(w);
 				widgetsPanel.Controls.Add(w);
 			}

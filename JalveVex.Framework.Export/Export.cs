@@ -66,11 +66,10 @@ namespace JalveVex.Framework.Export
             }
 
             System.Collections.BitArray result = new System.Collections.BitArray( length, false );
-            System.Collections.BitArray current = new System.Collections.BitArray( 0 );
 
             for ( int k = 0; k < list.Count; k++ )
             {
-                current = (System.Collections.BitArray)list[ k ];
+                System.Collections.BitArray current = (System.Collections.BitArray)list[ k ];
                 length -= current.Length;
                 for ( int j = 0; j < current.Length; j++ )
                 {

@@ -32,8 +32,7 @@ namespace JalveVex.Framework.Export
 		}
 		public override string ToString()
 		{
-			string exporttype = "SWF - Macromedia Flash 6.0";
-			return (exporttype);
+			return "SWF - Macromedia Flash 6.0";
 		}
 
 		public override UserControl GetOptionsDialog()

@@ -478,9 +478,8 @@ namespace JalveVex.Framework.Export
 		public override void FillPath( Fill fill, GraphicsPath path )
 		{
 			VectorRectangle fillAreaRect = new VectorRectangle( path.GetBounds( ) );
-			Stroke borderStroke = new EmptyStroke();
 			ushort index = writer.DefineShape( fillAreaRect.GetPositiveRectangle(),
-				borderStroke, fill, new FlashPath( (GraphicsPath)path.Clone() ) );
+				new EmptyStroke( ), fill, new FlashPath( (GraphicsPath)path.Clone() ) );
 			writer.PlaceObject2( index );
 		}
 

@@ -195,8 +195,7 @@ namespace JalveVex.Instrumentation.Web
                         PropertyInfo pi = element.GetType().GetProperty(path[1]);
                         if (pi != null)
                         {
-                            Type type = pi.PropertyType;
-                            object castResult = TypeUtilities.CastType(parameterValue, type);
+                            object castResult = TypeUtilities.CastType(parameterValue, pi.PropertyType);
                             if (castResult != null)
                             {
                                 pi.SetValue(element, castResult, new object[] { });

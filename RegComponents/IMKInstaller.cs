@@ -52,7 +52,7 @@ namespace RegComponents
 				WriteToMachineConfig(Parameters["installtogac"]=="");
 				InstallToVS(Parameters["installtovs"]=="");
 
-				WebExamplesInstall();
+				WebExamples("mkwebdir.vbs");
 				}
 			catch(Exception e)
 				{
@@ -66,7 +66,7 @@ namespace RegComponents
 				{
 				WriteToMachineConfig(true);
 				InstallToVS(true);
-				WebExamplesUninstall();
+				WebExamples("rmwebdir.vbs");
 				}
 			catch(Exception e)
 				{
@@ -105,7 +105,9 @@ namespace RegComponents
 			}
 		
 		
-		private static void WebExamplesInstall()
+		//starts the web server's script for the web folder: mkwebdir.vbs makes its virtual
+		//directory, rmwebdir.vbs removes it
+		private static void WebExamples(string script)
 			{
 			try
 				{
@@ -113,29 +115,12 @@ namespace RegComponents
 				string execdir=Parameters["execfolder"];
 				
 		// The web folder is quoted so a path with spaces stays one argument.
-		ProcessStartInfo psi=new ProcessStartInfo("mkwebdir.vbs", "-c localhost -w 1 -v \""+wwwroot+"\"");
+		ProcessStartInfo psi=new ProcessStartInfo(script, "-c localhost -w 1 -v \""+wwwroot+"\"");
 		// Setup is not stopped by a dialog or a visible window, and the script is not awaited.
 		psi.ErrorDialog=false;
 		psi.WindowStyle=ProcessWindowStyle.Hidden;
 		psi.WorkingDirectory=execdir;
 		Process.Start(psi);
-				}
-			catch(Exception e)
-				{
-				writeLog(e, "");
-				}
-			}
-
-		//removes the virtual directory that WebExamplesInstall makes, with the same arguments
-		private static void WebExamplesUninstall()
-			{
-			try
-				{
-				ProcessStartInfo psi=new ProcessStartInfo("rmwebdir.vbs", "-c localhost -w 1 -v \""+Parameters["webfolders"]+"\"");
-				psi.ErrorDialog=false;
-				psi.WindowStyle=ProcessWindowStyle.Hidden;
-				psi.WorkingDirectory=Parameters["execfolder"];
-				Process.Start(psi);
 				}
 			catch(Exception e)
 				{

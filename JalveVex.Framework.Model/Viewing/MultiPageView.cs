@@ -182,7 +182,7 @@ namespace JalveVex.Framework.Model.Viewing
         {
             return -1;
         }
-        if (FirstVisiblePage != -1 && pageNumber == -1)
+        if (pageNumber == -1)
         {
 			pageNumber = GetPageAt(new JalveVex.Framework.Drawing.Vector(0,0));
         }

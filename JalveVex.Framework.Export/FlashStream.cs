@@ -61,8 +61,6 @@ namespace JalveVex.Framework.Export
 		public override void DrawLine( Stroke stroke, Vector[] points )
 		{
 			// Needs at least one point; an empty array throws on points[0].
-			int PointsLength = points.Length;
-
 			//create a framework standart path and fill it with points
 			GraphicsPath path = new GraphicsPath( );
 			PointF start = new PointF( (float)points[ 0 ].X,
@@ -70,7 +68,7 @@ namespace JalveVex.Framework.Export
 			PointF end;
 
 			//nice iteration of all the points
-			for ( int i = 1; i < PointsLength; ++i )
+			for ( int i = 1; i < points.Length; ++i )
 			{
 				end = new PointF( (float)points[ i ].X, (float)points[ i ].Y );
 				path.AddLine( start, end );
@@ -85,14 +83,12 @@ namespace JalveVex.Framework.Export
 		//polygon - closed path - very close to line
 		public override void DrawPolygon( Stroke stroke, Vector[] points )
 		{
-			int PointsLength = points.Length;
-
 			GraphicsPath path = new GraphicsPath( );
 			PointF start = new PointF( (float)points[ 0 ].X,
 				(float)points[ 0 ].Y );
 			PointF end;
 
-			for ( int i = 1; i < PointsLength; ++i )
+			for ( int i = 1; i < points.Length; ++i )
 			{
 				end = new PointF( (float)points[ i ].X, (float)points[ i ].Y );
 				path.AddLine( start, end );
@@ -129,8 +125,6 @@ namespace JalveVex.Framework.Export
 		//specified in GDI FillMode
 		public override void FillPolygon( Fill fill, Vector[] points, FillMode fillMode )
 		{
-			int PointsLength = points.Length;
-            
 			GraphicsPath path = new GraphicsPath( );
 
 			//init the bounding rect for the polygon
@@ -144,7 +138,7 @@ namespace JalveVex.Framework.Export
 			PointF end;
 
 			//at the same time as the path is added, create the bounding rect
-			for ( int i = 1; i < PointsLength; ++i )
+			for ( int i = 1; i < points.Length; ++i )
 			{
 				end = new PointF( (float)points[ i ].X, (float)points[ i ].Y );
 				path.AddLine( start, end );

@@ -48,7 +48,6 @@ namespace JalveVex.Framework.Export
 			get
 			{
 				int length = 0;
-				int PathLength = this.data.Count;
 				for ( int i = 0; i < PathLength; ++i )
 					if ( this.Get( i ).Type == FlashPointType.Bezier )
 					{
@@ -284,9 +283,6 @@ namespace JalveVex.Framework.Export
 			if ( this.Get( 0 ).Type != FlashPointType.MovePoint )
 				throw new ArgumentException( "First point must be MOVETO point" );
 
-			//get path length
-			int PathLength = this.data.Count;
-            
 			// A Bezier record must be followed by its anchor, also typed Bezier; the pair is
 			// skipped as one record.
 			for ( int i = 0; i < PathLength; ++i )

@@ -121,11 +121,10 @@ namespace JalveVex.Instrumentation.Web
                 case "jpeg":
                     ImageCodecInfo codec = GetEncoderInfo("image/jpeg");
 
-                    EncoderParameter myEncoderParameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                    EncoderParameters myEncoderParameters = new EncoderParameters(1);
-                    myEncoderParameters.Param[0] = myEncoderParameter;
+                    EncoderParameters encoderParameters = new EncoderParameters(1);
+                    encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
 
-                    image.Save(stream, codec, myEncoderParameters);
+                    image.Save(stream, codec, encoderParameters);
                     break;
                 case "png":
                     image.Save(stream, ImageFormat.Png);

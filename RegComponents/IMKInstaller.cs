@@ -191,10 +191,9 @@ namespace RegComponents
 			// remove, from the last child back, so a removed child does not end the walk
 			for(int i=node.ChildNodes.Count-1; i>=0; i--)
 				{
-				XmlNode n1=node.ChildNodes[i];
 				try
 					{
-					XmlElement n=n1 as XmlElement;
+					XmlElement n=node.ChildNodes[i] as XmlElement;
 					if(n!=null)
 						{
 						string s=n.GetAttribute("assembly");

@@ -195,7 +195,7 @@ namespace JalveVex.Tests
 		{
 			foreach (int page in new[] { 0, 1, 2 })
 			{
-				JalveVex.Framework.Model.Viewing.View view = page == 0 ? new OnePageView(document, frame.Manager) : page == 1 ? (JalveVex.Framework.Model.Viewing.View)new ContinuedPageView(document, frame.Manager) : new ElementView((Page)document.Pages[2], frame.Manager);
+				JalveVex.Framework.Model.Viewing.View view = page == 0 ? new OnePageView(document, frame.Manager) : page == 1 ? new ContinuedPageView(document, frame.Manager) : new ElementView((Page)document.Pages[2], frame.Manager);
 				frame.View = view;
 				view.Zoom = new Zoom(0.5);
 				Transformed outer = new Transformed((Page)document.Pages[page], new Matrix(2, 0, 0, 2, 0, 0));

@@ -395,7 +395,6 @@ namespace JalveVex.Framework.Model.Viewing
 
 		public override IElement GetElementAt(Vector point)
 		{
-			VectorRectangle viewRect = new VectorRectangle(0,0,Manager.ClientSize.Width,Manager.ClientSize.Height);
 			ResetBounds();
 			foreach (IPage page in Document.Pages)
 			{

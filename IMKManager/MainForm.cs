@@ -460,7 +460,7 @@ namespace IMKManager
 			return result;
 		}
 
-		private string GetWizardPath()
+		private string GetTemplatesPath()
 		{
 			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser;
 			Microsoft.Win32.RegistryKey settingsKey = key.OpenSubKey(@"Software\9Rays.Net\Instrumentation ModelKit\Settings");
@@ -834,7 +834,7 @@ namespace IMKManager
 
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
-			Path = GetWizardPath();
+			Path = GetTemplatesPath();
 			renameToolBarButton.Tag = (ButtonAction)Rename;
 			deleteToolBarButton.Tag = (ButtonAction)Delete;
 			addFolderToolBarButton.Tag = (ButtonAction)AddFolder;

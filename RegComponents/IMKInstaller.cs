@@ -84,7 +84,7 @@ namespace RegComponents
 			{
 			}
 
-		private static void InstallToVS(bool action)
+		private static void InstallToVS(bool uninstall)
 			{
 			try
 				{
@@ -94,7 +94,7 @@ namespace RegComponents
 				al.Add(dlls+@"\JalveVex.Instrumentation.dll");
 				al.Add(dlls+@"\JalveVex.Instrumentation.Web.dll");
 				hash.Add("ProductName", "Instrumentation ModelKit");
-				hash.Add("Action", action);
+				hash.Add("Action", uninstall);
 				hash.Add("DllNames", al);
 				AddToVisualStudio.AddToVS.Start(hash);
 				}

@@ -23,16 +23,17 @@ namespace JalveVex.Framework.Model.Viewing
 		}
 
 		/// <summary>
-		/// wSize: the widest page by the sum of the page heights; mSize: the widest by the highest.
+		/// wholeSize: the widest page by the sum of the page heights; maxPageSize: the widest by the
+		/// highest.
 		/// </summary>
 		void CalculateWholeSize()
 		{
-			wSize = Vector.Empty;
-			mSize = Vector.Empty;
+			wholeSize = Vector.Empty;
+			maxPageSize = Vector.Empty;
 			foreach (IPage page in Document.Pages)
 			{
-				wSize = new Vector(System.Math.Max(wSize.Width, page.PageSize.Width), wSize.Height + page.PageSize.Height);
-				mSize = new Vector(System.Math.Max(mSize.Width, page.PageSize.Width), System.Math.Max(mSize.Height, page.PageSize.Height));
+				wholeSize = new Vector(System.Math.Max(wholeSize.Width, page.PageSize.Width), wholeSize.Height + page.PageSize.Height);
+				maxPageSize = new Vector(System.Math.Max(maxPageSize.Width, page.PageSize.Width), System.Math.Max(maxPageSize.Height, page.PageSize.Height));
 			}
 		}
 
@@ -42,7 +43,7 @@ namespace JalveVex.Framework.Model.Viewing
 		void MoveNextBound(IPage page)
 		{
 			Vector size = ScaleToScreen(page.PageSize);
-			currentBound = new VectorRectangle(pageTop.X + (ScaleToScreen(wSize.Width) - size.Width) / 2, pageTop.Y, size.Width, size.Height);
+			currentBound = new VectorRectangle(pageTop.X + (ScaleToScreen(wholeSize.Width) - size.Width) / 2, pageTop.Y, size.Width, size.Height);
 			pageTop.Y += size.Height + pageGap;
 		}
 	}

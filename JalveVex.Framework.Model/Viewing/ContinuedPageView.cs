@@ -21,12 +21,12 @@ namespace JalveVex.Framework.Model.Viewing
 		/// <summary>
 		/// Размер всех страниц в одну линию.
 		/// </summary>
-		private Vector wSize;
+		private Vector wholeSize;
 
 		/// <summary>
 		/// Maximal page size.
 		/// </summary>
-		private Vector mSize;
+		private Vector maxPageSize;
 
 		/// <summary>
 		/// Нижний правый угол и верхний левый, содержащий все страницы.
@@ -97,10 +97,10 @@ namespace JalveVex.Framework.Model.Viewing
             // gives null here, which also fails the check.
             if (!Document.Pages.Contains(page))
                 throw new ArgumentException("Unknown element");
-            Vector ptr = ScaleFromScreen(point - GetPageLocation(page));
+            Vector newPoint = ScaleFromScreen(point - GetPageLocation(page));
             foreach (ITransformElement te in transforms)
-                ptr = te.TransformToElement(ptr);
-            return ptr;
+                newPoint = te.TransformToElement(newPoint);
+            return newPoint;
 		}
 
 		public override VectorRectangle GetElementBounds(IElement element)
@@ -126,21 +126,21 @@ namespace JalveVex.Framework.Model.Viewing
 
 		public override Vector ToView(IElement element, Vector point)
 		{
-            Vector ptr = point;
+            Vector newPoint = point;
             IElement current = element;
             IElement top_elem = element;
             while (current != null)
             {
                 ITransformElement te = current as ITransformElement;
                 if (te != null)
-                    ptr = te.TransformFromElement(ptr);
+                    newPoint = te.TransformFromElement(newPoint);
                 top_elem = current;
                 current = current.Parent;
             }
             IPage page = (top_elem as IPage);
             if (page == null)
                 throw new ArgumentException("Unknown element");
-            return ScaleToScreen(ptr) + GetPageLocation(page);
+            return ScaleToScreen(newPoint) + GetPageLocation(page);
 		}
 
 		/// <summary>
@@ -159,7 +159,7 @@ namespace JalveVex.Framework.Model.Viewing
 		{
 			get
 			{
-				return wSize;
+				return wholeSize;
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace JalveVex.Framework.Model.Viewing
 			{
 				// Page gaps are added after scaling, so they stay the same size on screen at any
 				// zoom.
-				return ScaleToScreen(wSize) + new Vector(0, pageGap * (Document.Pages.Count - 1));
+				return ScaleToScreen(wholeSize) + new Vector(0, pageGap * (Document.Pages.Count - 1));
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace JalveVex.Framework.Model.Viewing
 		{
 			get 
 			{
-				return mSize;
+				return maxPageSize;
 			}
 		}
 
@@ -305,7 +305,7 @@ namespace JalveVex.Framework.Model.Viewing
 		protected override Vector ReCalculateOrigin(Vector value)
 		{
 			Vector result = value;
-            Vector screenSize = ScaleToScreen(wSize);
+            Vector screenSize = ScaleToScreen(wholeSize);
 			double gaps = pageGap * (Document.Pages.Count - 1);
 			// A document narrower than the window is centred; otherwise the origin is kept within
 			// minMargin of both edges.

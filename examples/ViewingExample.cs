@@ -155,7 +155,7 @@ namespace Examples
 			public override Control CreateControl(JalveVex.Framework.IElement element, ViewFrame frame)
 			{
 				this.frame = frame;
-				VectorRectangle bounds = frame.View.GetElementBounds(element) * (ViewManager.ScreenDPI / 300);
+				VectorRectangle bounds = frame.View.GetElementBounds(element) * (ViewManager.ScreenDPI / Unit.Inch.K);
 				TextBox box = new TextBox();
 				box.Multiline = true;
 				box.Text = ((TextElement)element).Text;
